@@ -1,0 +1,33 @@
+using Launchpad.GALVADOR.Models;
+using Launchpad.LIB.Models;
+using System;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace Launchpad.GALVADOR.Code
+{
+    public static class Logout
+    {
+        public static bool LogoutSession()
+        {
+            var retVal = false; 
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                var message = App.SessionSettings.MissionId > 0 ? "Close select mission and log out?" : "Close session and log out?";
+                if (await Shell.Current.DisplayAlert("Log out", message, "Yes", "Cancel"))
+                {
+                    FileIO.LogEvent(App.SessionUser.Email + " logged out");
+                    //clear settings from session
+                    App.SessionSettings = new MissionSettings();
+                    //clear log in creds
+                    App.SessionUser = new UserModel();
+
+                    Application.Current.MainPage = new AppShell();
+                    retVal = true; 
+                }
+            });
+
+            return retVal;
+        }
+    }
+}

@@ -1,0 +1,384 @@
+using Launchpad.GALVADOR.Code;
+using Launchpad.GALVADOR.ViewModels;
+using Launchpad.LIB.Models.Checklists;
+using Newtonsoft.Json;
+using Syncfusion.SfBusyIndicator.XForms;
+using Syncfusion.XForms.Accordion;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.Xaml;
+
+namespace Launchpad.GALVADOR.Views
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ChecklistManagerPage : ContentPage
+	{
+		static string _currentMission;
+
+		Collection _checklistCollection;
+		string _fileName;
+
+		bool _isMissionLoaded;
+
+		public ChecklistManagerPage()
+		{
+			InitializeComponent();
+
+			MessagingCenter.Subscribe<ChecklistPage, bool>(this, "ChecklistClosed", (sender, checklistChanged) =>
+			{
+				ChecklistsCompleted(checklistChanged);
+			});
+		}
+
+		private async Task LoadContent()
+		{
+			if (App.SessionSettings.MissionId <= 0)
+			{
+				DisplayMessage("No active mission");
+				return;
+			}
+
+			Title = "FOM " + App.SessionSettings.MissionId + " - Issue " + App.SessionSettings.IssueNumber;
+			_currentMission = App.SessionSettings.MissionReference; //In case MissionClosed is fired before ChecklistCollection has loaded
+
+			stackMessage.IsVisible = false;
+			stackOuter.IsVisible = true;
+
+			labelSendResults.TextColor = (Color) Application.Current.Resources["SecondaryTextColor"];
+			labelSendResults.Text = "No syncs this session";
+
+			try
+			{
+				stackChecklists.Children.Clear();
+
+				if (!FileIO.FileExists(App.SessionSettings.MissionFolder, _fileName)) //Try download
+				{
+					string errorMsg = await TryDownload("Uploads\\Operator\\" + _fileName);
+					if (!string.IsNullOrEmpty(errorMsg))
+					{
+						DisplayMessage(errorMsg);
+						return;
+					}
+					stackMessage.Children.Clear();
+					stackMessage.IsVisible = false;
+					stackOuter.IsVisible = true;
+				}
+
+
+				if (FileIO.FileExists(App.SessionSettings.MissionFolder, _fileName))
+				{
+					string jsonChecklist = FileIO.ReadFileToText(App.SessionSettings.MissionFolder, _fileName);
+					_checklistCollection = JsonConvert.DeserializeObject<Collection>(jsonChecklist);
+
+					SfAccordion accordion = new SfAccordion();
+					accordion.DynamicSizeMode = DynamicSizeMode.Content;
+					accordion.ExpandMode = ExpandMode.SingleOrNone;
+
+					//Top level. These are the checklist groups
+					foreach (Group group in _checklistCollection.Groups)
+					{
+						accordion.Items.Add(GroupItem(group));
+					}
+					stackChecklists.Children.Add(accordion);
+
+					ChecklistsCompleted(false);
+					toolBarSync.IsEnabled = true;
+				}
+				else
+				{
+					DisplayMessage("Checklist file not found");
+				}
+			}
+			catch (Exception e)
+			{
+				System.Console.WriteLine(e.ToString());
+			}
+		}
+
+		private AccordionItem GroupItem(Group group)
+		{
+			ChecklistGroupViewModel checklistGroupVM = new ChecklistGroupViewModel()
+			{
+				checklistGroup = group
+			};
+
+			//Include group title in binding now we have ChecklistGroupViewModel
+			AccordionItem a = new AccordionItem() { BindingContext = checklistGroupVM };
+			Grid grid1 = new Grid { Padding = new Thickness(10, 0, 10, 0) };
+
+			//Completed time for group
+			grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
+			grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+
+			//Completed time
+			Label labelTimeCompleted = new Label
+			{
+				TextColor = Color.White,
+				HorizontalTextAlignment = TextAlignment.Center,
+				VerticalTextAlignment = TextAlignment.Center,
+				HorizontalOptions = LayoutOptions.FillAndExpand,
+				FontSize = Device.GetNamedSize(NamedSize.Caption, typeof(Label))
+			};
+			labelTimeCompleted.SetBinding(Label.TextProperty, "TimeCompletedFormated");
+
+			Frame f = new Frame() { CornerRadius = 3, BorderColor = Color.White, Padding = new Thickness(0), Margin = new Thickness(3) };
+			f.Content = labelTimeCompleted;
+			f.SetBinding(BackgroundColorProperty, "TitleBackgroundColor");
+
+			Grid.SetColumn(f, 0);
+
+			Label labelGroup = new Label { TextColor = Color.White, Text = checklistGroupVM.GroupName, HeightRequest = 40, VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
+			Grid.SetColumn(labelGroup, 1);
+
+			grid1.Children.Add(f);
+			grid1.Children.Add(labelGroup);
+			a.HeaderBackgroundColor = Color.FromHex("#2F2F2F");
+			a.IconColor = Color.White;
+			a.Header = grid1;
+
+			//Individual checklists
+			Grid grid2 = new Grid { Padding = new Thickness(0, 5, 0, 0), BackgroundColor = Color.FromHex("#FFFFFF") }; //The list
+
+			for (int i = 0; i < checklistGroupVM.checklistGroup.Checklists.Count; i++)
+			{
+				ChecklistViewModel checklistsVM = new ChecklistViewModel()
+				{
+					checklists = checklistGroupVM.checklistGroup.Checklists[i]
+				};
+
+				Grid g = new Grid
+				{
+					Padding = new Thickness(10, 0, 10, 0),
+					Margin = new Thickness(10, 0, 10, 0),
+					BindingContext = checklistsVM,
+					BackgroundColor = Color.FromHex("#8F8F8F")
+				};
+
+				//Completed time for checklist
+				g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
+				g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+				g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(12, GridUnitType.Absolute) });
+
+				//Completed time
+				Label labelTimeCompletedG = new Label
+				{
+					TextColor = Color.White,
+					HorizontalTextAlignment = TextAlignment.Center,
+					VerticalTextAlignment = TextAlignment.Center,
+					HorizontalOptions = LayoutOptions.FillAndExpand,
+					FontSize = Device.GetNamedSize(NamedSize.Caption, typeof(Label))
+				};
+
+				labelTimeCompletedG.SetBinding(Label.TextProperty, "TimeCompletedFormated");
+
+				Frame fg = new Frame() { CornerRadius = 3, BorderColor = Color.White, Padding = new Thickness(0), Margin = new Thickness(3) };
+				fg.Content = labelTimeCompletedG;
+				fg.SetBinding(BackgroundColorProperty, "TitleBackgroundColor");
+
+				Grid.SetColumn(fg, 0);
+
+
+				Label checklistName = new Label { TextColor = Color.White, Text = checklistsVM.ChecklistName, HeightRequest = 40, VerticalTextAlignment = TextAlignment.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
+				Grid.SetColumn(checklistName, 1);
+
+				Label arrowForNav = new Label { TextColor = Color.White, Text = ">", HeightRequest = 40, VerticalTextAlignment = TextAlignment.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
+				Grid.SetColumn(arrowForNav, 2);
+
+
+				g.Children.Add(fg);
+				g.Children.Add(checklistName);
+				g.Children.Add(arrowForNav);
+
+				//Tap actions
+				var tapGestureRecognizer = new TapGestureRecognizer();
+				tapGestureRecognizer.Tapped += (s, e) =>
+				{
+					LaunchChecklistPage(checklistsVM);
+				};
+				g.GestureRecognizers.Add(tapGestureRecognizer);
+				grid2.Children.Add(g, 0, i);
+			}
+			a.Content = grid2;
+			return a;
+		}
+
+		private void LaunchChecklistPage(object checklist) //Must use object object type as that's what is passed in the Event Args
+		{
+			ChecklistViewModel checklistViewModel = (ChecklistViewModel)checklist;
+			ChecklistPage checklistPage = new ChecklistPage(ref checklistViewModel);
+			Navigation.PushAsync(checklistPage);
+		}
+
+		private async Task<string> TryDownload(string fileName)
+		{
+			string msg;
+
+			if (NetworkAccess.InternetConnected())
+			{
+
+				bool response = await DisplayAlert("Checklist file not found", "Try download from server?", "Yes", "No");
+				if (response)
+				{
+					DisplayMessage("Downloading...");
+					Http httpFile = new Http();
+					msg = await httpFile.DownloadFileAsync(App.SessionUser, App.SessionSettings.MissionFolder, fileName);
+
+					//Checklist files are currently made available for all operators so don't know if it's there...
+					string checklistFile = await httpFile.DownloadChecklists(App.SessionUser, App.SessionSettings.MissionId);
+					if (checklistFile != null && !string.IsNullOrEmpty(checklistFile))
+					{
+						string filepath = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+						FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, filepath, checklistFile, true);
+						msg = ""; //Error messages for file not found may mislead or be misleading as can't know whether file was previously downloaded
+					}
+					stackChecklists.Children.Clear();
+				}
+				else
+				{
+					msg = "File not found";
+				}
+			}
+			else
+			{
+				msg = "File not found. Try download when connected";
+			}
+
+			return msg;
+		}
+
+		private void DisplayMessage(string msg)
+		{
+			Title = null;
+			toolBarSync.IsEnabled = false;
+			stackOuter.IsVisible = false;
+			stackMessage.Children.Clear();
+			stackMessage.IsVisible = true;
+
+			Label lb = new Label { Text = msg, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center };
+			stackMessage.Children.Add(lb);
+		}
+
+		private void ChecklistsCompleted(bool lastChecklistChanged)
+		{
+			//Mostly deals with completion at the group level, but not only.
+			//Get latest timestamp from all checklists, store it with the group, and if it is complete hold it in the list for eventual return
+
+			string jsonChecklist;
+			DateTime timeCompleted = DateTime.MinValue;
+
+			var pageContent = stackChecklists.Children[0] as SfAccordion;
+			foreach (AccordionItem item in pageContent.Items)
+			{
+				bool groupCompleted = true;
+				ChecklistGroupViewModel group = (ChecklistGroupViewModel)item.BindingContext;
+				Grid groupGrid = (Grid)item.Content;
+
+				for (int i = 0; i < group.checklistGroup.Checklists.Count; i++)
+				{
+					ChecklistViewModel checklist = (ChecklistViewModel)groupGrid.Children[i].BindingContext;
+					if (checklist.IsCompleted)
+					{
+						timeCompleted = group.checklistGroup.Checklists[i].Completed > timeCompleted ? group.checklistGroup.Checklists[i].Completed : timeCompleted;
+					}
+					else
+					{
+						groupCompleted = false;
+						timeCompleted = DateTime.MinValue;
+					}
+				}
+
+				group.checklistGroup.Completed = timeCompleted;
+				group.TimeCompleted = groupCompleted ? timeCompleted : DateTime.MinValue;
+			}
+			jsonChecklist = SaveChecklist();
+
+			// Only send if last checklist that was changed in this event has been changed, ignore the close with no changes
+			if (lastChecklistChanged)
+			{
+				UploadChecklistAsync(jsonChecklist);
+			}
+		}
+
+		private string SaveChecklist()
+		{
+			string jsonChecklist = JsonConvert.SerializeObject(_checklistCollection);
+
+			FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, _fileName, jsonChecklist, true);
+
+			return jsonChecklist;
+		}
+
+		/// <summary>
+		/// Push to server for flight control
+		/// </summary>
+		/// <param name="jsonChecklist">Completed checklist</param>
+		/// <returns>No response of concern from server. This is more of a heartbeat than a data response</returns>
+		private async Task UploadChecklistAsync(string jsonChecklist)
+		{
+			toolBarSync.IsEnabled = false;
+
+			labelSendResults.TextColor = (Color)Application.Current.Resources["SecondaryTextColor"];
+			labelSendResults.Text = "Syncing with server...";
+
+			Http http = new Http();
+
+			bool received = await http.UploadString(App.SessionUser, "CHKL", App.SessionSettings.MissionId, jsonChecklist);
+			if (received)
+			{
+				labelSendResults.Text = "Last sync " + DateTime.UtcNow.ToString("HH:mm UTC");
+			}
+			else
+			{
+				labelSendResults.TextColor = (Color)Application.Current.Resources["WarningTextColor"];
+				labelSendResults.Text = "Unable to sync";
+			}
+
+			toolBarSync.IsEnabled = true;
+		}
+
+		protected override void OnAppearing()
+		{
+			_isMissionLoaded = true;
+			_fileName = App.SessionUser.OperatorCode + "_checklist.json";
+			base.OnAppearing();
+
+			int loadResult = LoadMission.ClearLoadOrContinue(_currentMission);
+
+			if (loadResult == 0)
+			{
+				_currentMission = "";
+				DisplayMessage("No selected mission to display");
+				_isMissionLoaded = false;
+				return;
+			}
+
+			if (loadResult == 1)
+			{
+				LoadContent();
+			}
+		}
+
+		/// <summary>
+		/// Save checklist as this page may have been left with it open
+		/// </summary>
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			if (_isMissionLoaded)
+			{
+				SaveChecklist();
+			}
+		}
+		#region EventHandlers
+		private void ToolbarItem_SyncClicked(object sender, EventArgs e)
+		{
+			string jsonChecklist = JsonConvert.SerializeObject(_checklistCollection);
+			UploadChecklistAsync(jsonChecklist);
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,249 @@
+namespace Launchpad.GALVADOR.Views
+{
+    using Launchpad.GALVADOR.Code;
+    using Launchpad.GALVADOR.Popups;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Threading.Tasks;
+    using Syncfusion.SfBusyIndicator.XForms;
+    using Syncfusion.SfPdfViewer.XForms;
+    using Syncfusion.XForms.PopupLayout;
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+
+    public partial class NoticesPage : ContentPage
+    {
+        private static string _currentCompanyCode = "";
+
+        private Stream pdfStream;
+        private SfPdfViewer pdfViewerControl;
+
+        public NoticesPage()
+        {
+            InitializeComponent();
+        }
+
+        private async Task LoadContent(bool checkForUpdate = true)
+        {
+            SfPopupLayout sfPU = BusyPopup.MakeBusyPopup(true, "Loading...", true, false, AnimationTypes.Cube);
+            sfPU.Show(false);
+            gridPdf.Children.Clear();
+
+            if (App.SessionUser.SiteRole < SiteRoleEnum.User) // User role
+            {
+                DisplayMessage("Log on to view");
+                return;
+            }
+
+            this.Title = "Company Notices";
+
+            // new directory = Operator / operatorcode
+            string localRelativePath = Path.Combine("Operator", App.SessionUser.OperatorCode);
+            string localFullPath = FileIO.GetFolderPath(Path.Combine("Operator", App.SessionUser.OperatorCode), "");
+
+            // find the local current file and delete anything older if over 90 days
+            string fileMask = App.SessionUser.OperatorCode + "_BN_*";
+
+            await Helpers.DeleteOlderFile(localFullPath, fileMask, 91);
+
+            string currentFileName = Helpers.GetLatestFile(localFullPath, fileMask, true);
+
+            // load and, if requested, check whether a later file is available and offer to download it
+
+            string msg = "";
+
+            if (FileIO.FileExists(localRelativePath, currentFileName))
+            {
+                msg = LoadPdfViewer(localRelativePath, currentFileName);
+
+                if (checkForUpdate)    // false for Android
+                {
+                    await CheckAndDownload(currentFileName, false);
+                }
+            }
+            else  // for new OS there will not be any file
+            {
+                await CheckAndDownload(currentFileName, noExistingFile: true);
+            }
+
+            DisplayMessage(msg);
+            sfPU.IsOpen = false;
+
+        }
+
+        private string LoadPdfViewer(string folder, string fileName)
+        {
+            gridPdf.Children.Clear();
+            pdfStream = FileIO.ReadFileToStream(folder, fileName);
+            pdfViewerControl = new SfPdfViewer();
+            if (pdfViewerControl != null)
+            {
+                pdfViewerControl.LoadDocument(pdfStream);
+                pdfViewerControl.IsToolbarVisible = false;
+                gridPdf.Children.Add(pdfViewerControl);
+            }
+            return "";
+        }
+
+        private void DisplayMessage(string msg)
+        {
+            if (string.IsNullOrEmpty(msg))
+            {
+                return;
+            }
+
+            this.Title = null;
+            // create the label
+            Label lab = new Label();
+            lab.Text = msg;
+            lab.HorizontalTextAlignment = TextAlignment.Center;
+            lab.HorizontalOptions = LayoutOptions.Center;
+            lab.VerticalOptions = LayoutOptions.Center;
+
+            // display it
+            gridPdf.Children.Clear();
+            gridPdf.Children.Add(lab);
+
+        }
+
+        private async Task CheckAndDownload(string currentFileName, bool noExistingFile)
+        {
+            string msg = "";
+            // check whether current file is the latest version. if not download and load. otherwise just load
+            bool? isLater = CheckIfLaterFile(ref currentFileName);
+            if (isLater == true) // later file no error
+            {
+                // ask user and a) download or b) use current file or c) cancel
+                msg = await TryDownload(currentFileName, noExistingFile);
+                if (!string.IsNullOrEmpty(msg))
+                {
+                    await DisplayAlert("Notice update", msg, "OK");
+                }
+                else
+                {
+                    LoadPdfViewer(Path.Combine("Operator", App.SessionUser.OperatorCode), currentFileName);
+                }
+            }
+            else if (isLater == false)
+            {
+                // show message
+                await DisplayAlert("Notice update", "The latest file is loaded.", "OK");
+            }
+        }
+        private async Task<string> TryDownload(string fileName, bool noExistingFile)
+        {
+
+            string msg;
+            if (NetworkAccess.InternetConnected())
+            {
+                string title = noExistingFile ? "File not found" : "Later file available";
+
+                if (await DisplayAlert(title, "Download from server?", "Yes", "No"))
+                {
+                    DisplayMessage("Downloading...");
+
+                    // this is the location of the remote archive
+                    string relPath = Path.Combine(new string[] { "Uploads",    // root folder of internet host
+                                                                   "Operator",
+                                                                   App.SessionUser.OperatorCode,
+                                                                   fileName }); // this is name of the file to download
+                    string fullPath = relPath;
+
+                    // call web service and also unzip and move to local app folder
+
+                    Http h = new Http();
+                    msg = await h.DownloadFileAsync(App.SessionUser, Path.Combine("Operator", App.SessionUser.OperatorCode), fileName, fullPath);
+
+                }
+                else
+                {
+                    msg = "File not found!";
+                }
+            }
+            else
+            {
+                msg = "File not found. Try download when connected";
+
+            }
+
+            return msg;
+        }
+
+        // sets given var to new latest file if later file
+        private bool? CheckIfLaterFile(ref string currentFileName)
+        {
+            string localFolder = Path.Combine("Uploads", "Operator", App.SessionUser.OperatorCode);
+            string fileName = Path.Combine(localFolder, App.SessionUser.OperatorCode + "_BN_*.pdf");
+            Http h = new Http();
+
+            var latestFileName = System.Threading.Tasks.Task.Run<string>(async () => await h.GetLatestFileName(App.SessionUser, fileName)).GetAwaiter().GetResult();
+
+            if (!string.IsNullOrEmpty(h.Result))
+            {
+                DisplayAlert("Notice update", "Couldn\'t check for later file. " + h.Result, "OK");
+                return null;
+
+            }
+
+            var fileNames = new List<string> { currentFileName, latestFileName };
+            fileNames.Sort((x, y) => y.CompareTo(x));
+
+            if ((currentFileName != latestFileName) && (latestFileName == fileNames[0]))
+            {
+                currentFileName = latestFileName;
+                FileIO.LogEvent("Later briefing file found, " + currentFileName);
+                return true;
+            }
+
+            string olderMsg = string.IsNullOrEmpty(currentFileName) ? " - none" : currentFileName;
+            FileIO.LogEvent("Later briefing file not found, current " + olderMsg);
+            return false;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // if user's company code has changed, load new data
+            if (App.SessionUser.SiteRole >= SiteRoleEnum.User)
+            {
+                if (App.SessionUser.OperatorCode != _currentCompanyCode || gridPdf.Children.Count == 0)
+                {
+                    _currentCompanyCode = App.SessionUser.OperatorCode;
+                    LoadContent(true);
+                }
+                else if (Device.RuntimePlatform == "Android")  // no update checks because already on new device
+                {
+                    LoadContent(false);
+                }
+
+                toolBarRefresh.IsEnabled = true;
+            }
+            else
+            {
+                DisplayMessage("Log on to view");
+                toolBarRefresh.IsEnabled = false;
+            }
+        }
+
+        private void toolBarRefresh_Clicked(object sender, System.EventArgs e)
+        {
+            toolBarRefresh.IsEnabled = false;
+
+            string localFullPath = FileIO.GetFolderPath(Path.Combine("Operator", App.SessionUser.OperatorCode), "");
+
+            // find the local current file
+            string fileMask = App.SessionUser.OperatorCode + "_BN_*";
+            string currentFileName = Helpers.GetLatestFile(localFullPath, fileMask, true);
+
+            CheckAndDownload(currentFileName, currentFileName == "");
+
+            toolBarRefresh.IsEnabled = true;
+
+        }
+
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+namespace Launchpad.LIB.Models
+{
+    public class KpiModel
+    {
+        public List<KpiModel> KpiValues { get; set; }
+
+        public class Kpi
+        {
+            public DateTime StartTime { get; set; }
+
+            public float Value { get; set; }
+        }
+    }
+}
