@@ -6,7 +6,7 @@ cd "$(dirname "$0")/.."
 dotnet build Launchpad.slnx -v q -nologo > /dev/null
 port="${LAUNCHPAD_PORT:-5080}"
 dotnet stubs/LaunchpadServer/bin/Debug/net10.0/LaunchpadServer.dll --urls "http://127.0.0.1:$port" > /dev/null &
-server=$!
+server=$!; disown
 trap 'kill $server 2> /dev/null' EXIT
 for i in $(seq 100); do (exec 3<> "/dev/tcp/127.0.0.1/$port") 2> /dev/null && break; sleep 0.2; done
 export HOME="${LAUNCHPAD_HOME:-$PWD/.run/home}"

@@ -12,9 +12,9 @@ namespace Launchpad.GALVADOR.Converters
             MissionState status = (MissionState)value;
             var color = Color.White;
 
-            if (status == MissionState.Issued) color = Color.MediumSeaGreen;
+            if (status == MissionState.Published) color = Color.MediumSeaGreen;
             else if (status == MissionState.Active) color = Color.MediumSeaGreen;
-            else if (status == MissionState.Draft) color = Color.FromHex("#75baff");
+            else if (status == MissionState.Open) color = Color.FromHex("#75baff");
             else if (status == MissionState.Closed) color = Color.FromHex("#ffba75");
 
             return color;

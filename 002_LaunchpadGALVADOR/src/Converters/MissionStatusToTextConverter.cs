@@ -22,10 +22,10 @@ namespace Launchpad.GALVADOR.Converters
                 case MissionState.Active:
                     output = "Active";
                     break;
-                case MissionState.Issued:
+                case MissionState.Published:
                     output = "Issued";
                     break;
-                case MissionState.Draft:
+                case MissionState.Open:
                     output = "Draft";
                     break;
                 case MissionState.Unsaved:

@@ -2,7 +2,6 @@ using Syncfusion.SfBusyIndicator.XForms;
 using System;
 using Launchpad.GALVADOR.Views;
 using Xamarin.Forms;
-using Launchpad.GALVADOR.VMs;
 using Launchpad.GALVADOR.Code;
 using Launchpad.LIB.Models;
 

@@ -46,7 +46,7 @@ namespace Launchpad.GALVADOR.Views
         /// <param name="e"></param>
         private void butPublish_Clicked(object sender, EventArgs e)
         {
-            if (!NetworkAccess.InternetConnected())
+            if (!Code.NetworkAccess.InternetConnected())
             {
                 DisplayAlert("Internet connection", "An internet connection is required to close the mission.", "OK");
                 return;
@@ -83,6 +83,7 @@ namespace Launchpad.GALVADOR.Views
                     Http http = new Http();
 
                     sfPU = BusyPopup.MakeBusyPopup(true, "Performing final actions...");
+                    sfPU.Show();
                     // Incase there are user edits to finalise since last check/sync
                     // For this sync, we just need to be informed of response status.
                     var f = await http.SyncFlightFolios(App.SessionUser, mission.ListOfFlights);

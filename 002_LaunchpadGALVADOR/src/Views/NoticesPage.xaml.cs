@@ -32,7 +32,7 @@ namespace Launchpad.GALVADOR.Views
             sfPU.Show(false);
             gridPdf.Children.Clear();
 
-            if (App.SessionUser.SiteRole < SiteRoleEnum.User) // User role
+            if (App.SessionUser.SiteRole < LIB.Models.UserRole.User) // User role
             {
                 DisplayMessage("Log on to view");
                 return;
@@ -208,7 +208,7 @@ namespace Launchpad.GALVADOR.Views
             base.OnAppearing();
 
             // if user's company code has changed, load new data
-            if (App.SessionUser.SiteRole >= SiteRoleEnum.User)
+            if (App.SessionUser.SiteRole >= LIB.Models.UserRole.User)
             {
                 if (App.SessionUser.OperatorCode != _currentCompanyCode || gridPdf.Children.Count == 0)
                 {

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 using Syncfusion.SfPdfViewer.XForms;
 
 // Launchpad
-using Launchpad.GALVADOR.Model;
 using Launchpad.GALVADOR.Code;
 
 
@@ -33,7 +32,7 @@ namespace Launchpad.GALVADOR.Views
         {
             gridPdf.Children.Clear();
 
-            if (App.SessionSettings.MissionId <= 0 || App.SessionUser.SiteRole < UserSettings.SiteRole.Pilot)
+            if (App.SessionSettings.MissionId <= 0 || App.SessionUser.SiteRole < LIB.Models.UserRole.Coordinator)
             {
                 DisplayMessage("No active mission");
 

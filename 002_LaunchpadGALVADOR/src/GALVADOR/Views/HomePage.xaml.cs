@@ -125,10 +125,10 @@ namespace Launchpad.GALVADOR.Views
 
             switch (App.SessionUser?.SiteRole)
             {
-                case UserRole.PILOT:
-                case UserRole.ADMIN:
-                case UserRole.SITEADMIN:
-                case UserRole.SUPERADMIN:
+                case UserRole.Coordinator:
+                case UserRole.Administrator:
+                case UserRole.Crew:
+                case UserRole.SystemAdmin:
                     Shell.Current.GoToAsync("///MissionsPage");
                     FileIO.LogEvent(App.SessionUser.Email + " logged in online");
                     break;

@@ -20,7 +20,7 @@ namespace Launchpad.GALVADOR.Code
         {
             //set the timeout. Default is 100 seconds. The server may be down and we cannot wait that long
             client.Timeout = new TimeSpan(0, 0, timeOutSeconds ?? 40);
-            client.BaseAddress = baseAddress ?? new Uri("https://api.example/");
+            client.BaseAddress = baseAddress ?? new Uri(Xamarin.Essentials.Preferences.Get("ApiBaseAddress", "https://api.example/"));
         }
 
         /// <summary>

@@ -1,5 +1,4 @@
 using Launchpad.GALVADOR.Models;
-using Launchpad.GALVADOR.Views._00_MainPage;
 using Launchpad.LIB.Models;
 using Newtonsoft.Json;
 using Xamarin.Essentials;

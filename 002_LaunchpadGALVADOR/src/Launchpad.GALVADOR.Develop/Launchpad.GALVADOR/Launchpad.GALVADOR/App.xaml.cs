@@ -12,7 +12,7 @@ namespace Launchpad.GALVADOR
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Xamarin.Forms.Application
     {
-        public static UserModel SessionUser = new UserModel() { SiteRole = UserRole.Default };
+        public static UserModel SessionUser = new UserModel() { SiteRole = UserRole.None };
         public static MissionSettings SessionSettings = new MissionSettings();
         public static Stream pdfStreamFOM;
 

@@ -8,7 +8,6 @@ using Launchpad.GALVADOR.Popups;
 using Launchpad.GALVADOR.ViewModels;
 using Launchpad.LIB.Models;
 using Launchpad.LIB.Models.Exchange;
-using Launchpad.LIB.ViewModels;
 using Newtonsoft.Json;
 using Syncfusion.SfBusyIndicator.XForms;
 using Syncfusion.SfPdfViewer.XForms;

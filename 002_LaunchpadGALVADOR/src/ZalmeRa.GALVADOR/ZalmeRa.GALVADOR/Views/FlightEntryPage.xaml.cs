@@ -1,5 +1,4 @@
 using Launchpad.GALVADOR.Code;
-using Launchpad.GALVADOR.CustomControls;
 using Launchpad.LIB.Models;
 using Launchpad.LIB.Models.Exchange;
 using Syncfusion.XForms.DataForm;
@@ -101,7 +100,7 @@ namespace Launchpad.GALVADOR.Views
                 onBlocks = onBlocks.AddDays(1);
 
             _selectedFlight.BattAssetNumber = pickerBattery.SelectedItem != null ? ((BatteryModel)pickerBattery.SelectedItem).AssetNumber : _selectedFlight.BattAssetNumber;
-            _selectedFlight.IdBattery = (pickerBattery.SelectedItem != null ? ((BatteryModel)pickerBattery.SelectedItem).IdBatteries : _selectedFlight.IdBattery);
+            _selectedFlight.IdBattery = (pickerBattery.SelectedItem != null ? (int)((BatteryModel)pickerBattery.SelectedItem).IdBatteries : _selectedFlight.IdBattery);
             _selectedFlight.BatteryStart = Double.Parse(pickerStartBat.SelectedItem.ToString());
             _selectedFlight.BatteryEnd = Double.Parse(pickerEndBat.SelectedItem.ToString());
 
