@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace Xamarin.Forms;
@@ -17,7 +16,7 @@ public delegate void BindingPropertyChangedDelegate(BindableObject bindable, obj
 
 public enum BindingMode
 {
-    Default, TwoWay, OneWay, OneWayToSource, OneTime
+    Default, TwoWay, OneWay
 }
 
 public sealed class BindableProperty
@@ -225,8 +224,7 @@ sealed class BindingExpression
     internal void Apply()
     {
         Detach();
-        var mode = Mode;
-        if (!Resolve(mode != BindingMode.OneTime, out _, out _, out var value) || mode == BindingMode.OneWayToSource) return;
+        if (!Resolve(true, out _, out _, out var value)) return;
         if (_binding.Converter != null) value = _binding.Converter.Convert(value, TargetType, _binding.ConverterParameter, CultureInfo.CurrentUICulture);
         if (_binding.StringFormat != null) value = string.Format(_binding.StringFormat, value);
         if (!Reflect.TryCoerce(value, TargetType, out value)) return;
@@ -244,8 +242,7 @@ sealed class BindingExpression
 
     internal void TargetChanged()
     {
-        var mode = Mode;
-        if (_busy || (mode != BindingMode.TwoWay && mode != BindingMode.OneWayToSource)) return;
+        if (_busy || Mode != BindingMode.TwoWay) return;
         if (!Resolve(false, out var owner, out var last, out _) || last == null || !last.CanWrite) return;
         var value = _property != null ? _property.GetValue(_target) : _target.GetValue(_bindable);
         if (_binding.Converter != null) value = _binding.Converter.ConvertBack(value, last.PropertyType, _binding.ConverterParameter, CultureInfo.CurrentUICulture);
@@ -385,7 +382,7 @@ public static class MainLoop
 
 public enum NamedSize
 {
-    Default, Micro, Small, Medium, Large, Body, Header, Title, Subtitle, Caption
+    Default, Small, Medium, Body, Subtitle, Caption
 }
 
 public static class Device
@@ -400,8 +397,7 @@ public static class Device
 
     public static double GetNamedSize(NamedSize size, Type targetElementType) => size switch
     {
-        NamedSize.Micro => 10, NamedSize.Small => 14, NamedSize.Medium => 17, NamedSize.Large => 22, NamedSize.Body => 16,
-        NamedSize.Header => 96, NamedSize.Title => 24, NamedSize.Subtitle => 16, NamedSize.Caption => 12, _ => 14
+        NamedSize.Small => 14, NamedSize.Medium => 17, NamedSize.Body => 16, NamedSize.Subtitle => 16, NamedSize.Caption => 12, _ => 14
     };
 }
 
@@ -420,8 +416,6 @@ public readonly record struct Color(double R, double G, double B, double A = 1)
     public static Color MediumSeaGreen { get; } = FromHex("#3CB371");
 
     public static Color FromRgb(int r, int g, int b) => new(r / 255.0, g / 255.0, b / 255.0);
-
-    public static Color FromRgb(double r, double g, double b) => new(r, g, b);
 
     // #RGB, #RRGGBB or #AARRGGBB
     public static Color FromHex(string hex)
@@ -443,8 +437,6 @@ public readonly record struct Thickness(double Left, double Top, double Right, d
     public Thickness(double horizontal, double vertical) : this(horizontal, vertical, horizontal, vertical)
     {
     }
-
-    public static implicit operator Thickness(double uniform) => new(uniform);
 }
 
 public enum GridUnitType
@@ -460,8 +452,6 @@ public readonly record struct GridLength(double Value, GridUnitType GridUnitType
 
     public static GridLength Auto { get; } = new(1, GridUnitType.Auto);
     public static GridLength Star { get; } = new(1, GridUnitType.Star);
-
-    public static implicit operator GridLength(double value) => new(value);
 }
 
 public enum LayoutAlignment
@@ -489,12 +479,12 @@ public enum TextAlignment
 [Flags]
 public enum FontAttributes
 {
-    None = 0, Bold = 1, Italic = 2
+    None = 0, Bold = 1
 }
 
 public enum LineBreakMode
 {
-    NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation
+    NoWrap, WordWrap, TailTruncation
 }
 
 public enum StackOrientation
@@ -504,12 +494,12 @@ public enum StackOrientation
 
 public enum ScrollOrientation
 {
-    Vertical, Horizontal, Both, Neither
+    Vertical, Horizontal
 }
 
 public enum ReturnType
 {
-    Default, Done, Go, Next, Search, Send
+    Default, Next
 }
 
 public enum EditorAutoSizeOption
@@ -525,34 +515,25 @@ public sealed class Keyboard
 
     public static Keyboard Default { get; } = new("Default");
     public static Keyboard Email { get; } = new("Email");
-    public static Keyboard Numeric { get; } = new("Numeric");
-    public static Keyboard Text { get; } = new("Text");
 
     public override string ToString() => _name;
 }
 
 public sealed class Command : ICommand
 {
-    readonly Action<object> _execute;
-    readonly Func<object, bool> _canExecute;
+    readonly Action _execute;
 
-    public Command(Action execute, Func<bool> canExecute = null) : this(_ => execute(), canExecute == null ? null : _ => canExecute())
+    public Command(Action execute) => _execute = execute;
+
+    public event EventHandler CanExecuteChanged
     {
+        add { }
+        remove { }
     }
 
-    public Command(Action<object> execute, Func<object, bool> canExecute = null)
-    {
-        _execute = execute;
-        _canExecute = canExecute;
-    }
+    public bool CanExecute(object parameter) => true;
 
-    public event EventHandler CanExecuteChanged;
-
-    public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
-
-    public void Execute(object parameter) => _execute(parameter);
-
-    public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+    public void Execute(object parameter) => _execute();
 }
 
 // Subscribers are held weakly, as on the phone (so is a callback whose target is the subscriber).
@@ -600,15 +581,6 @@ public static class MessagingCenter
         }
         foreach (var s in hits) s.Callback(sender, args);
     }
-
-    public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class => Remove(subscriber, message, typeof(TSender), null);
-
-    public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class => Remove(subscriber, message, typeof(TSender), typeof(TArgs));
-
-    static void Remove(object subscriber, string message, Type sender, Type args)
-    {
-        lock (Subscriptions) Subscriptions.RemoveAll(s => s.Subscriber.Target == subscriber && s.Message == message && s.Sender == sender && s.Args == args);
-    }
 }
 
 public static class DependencyService
@@ -616,13 +588,9 @@ public static class DependencyService
     static readonly List<Type> Types = new();
     static readonly Dictionary<Type, object> Instances = new();
 
-    public static void Register<T>() where T : class => Register(typeof(T));
-
-    public static void Register<T, TImpl>() where T : class where TImpl : class, T => Register(typeof(TImpl));
-
-    static void Register(Type t)
+    public static void Register<T>() where T : class
     {
-        lock (Types) if (!Types.Contains(t)) Types.Add(t);
+        lock (Types) if (!Types.Contains(typeof(T))) Types.Add(typeof(T));
     }
 
     public static T Get<T>() where T : class
@@ -652,12 +620,6 @@ public sealed class ResourceDictionary : Dictionary<string, object>
 [ContentProperty(nameof(Setters))]
 public sealed class Style
 {
-    public Style()
-    {
-    }
-
-    public Style(Type targetType) => TargetType = targetType;
-
     public Type TargetType { get; set; }
     public Style BasedOn { get; set; }
     public string Class { get; set; }
@@ -701,22 +663,10 @@ interface IOnPlatform
 [ContentProperty(nameof(Platforms))]
 public sealed class OnPlatform<T> : IOnPlatform
 {
-    T _android;
-    bool _hasAndroid;
-
-    public T Android
-    {
-        get => _android;
-        set
-        {
-            _android = value;
-            _hasAndroid = true;
-        }
-    }
+    public T Android { get; set; }
 
     public T iOS { get; set; }
     public T WinPhone { get; set; }
-    public T Default { get; set; }
     public IList<On> Platforms { get; } = new List<On>();
 
     object IOnPlatform.Value => (T)this;
@@ -725,7 +675,7 @@ public sealed class OnPlatform<T> : IOnPlatform
     {
         var on = p.Platforms.FirstOrDefault(o => o.Platform?.Split(',').Any(s => s.Trim() == Device.Android) == true);
         if (on != null) return (T)Xaml.XamlLoader.Convert(on.Value, typeof(T));
-        return p._hasAndroid ? p._android : p.Default;
+        return p.Android;
     }
 }
 

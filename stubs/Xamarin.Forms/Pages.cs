@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Windows.Input;
 
 namespace Xamarin.Forms;
 
@@ -13,9 +12,7 @@ public interface INavigation
 {
     IReadOnlyList<Page> NavigationStack { get; }
     Task PushAsync(Page page);
-    Task PushAsync(Page page, bool animated);
     Task<Page> PopAsync();
-    Task<Page> PopAsync(bool animated);
 }
 
 // One stack: its root page and the pages pushed on it.
@@ -33,9 +30,7 @@ sealed class PageStack : INavigation
 
     public IReadOnlyList<Page> NavigationStack => _pages.ToList();
 
-    public Task PushAsync(Page page) => PushAsync(page, true);
-
-    public Task PushAsync(Page page, bool animated)
+    public Task PushAsync(Page page)
     {
         page.Stack = this;
         _pages.Add(page);
@@ -43,9 +38,7 @@ sealed class PageStack : INavigation
         return Task.CompletedTask;
     }
 
-    public Task<Page> PopAsync() => PopAsync(true);
-
-    public Task<Page> PopAsync(bool animated)
+    public Task<Page> PopAsync()
     {
         if (_pages.Count < 2) return Task.FromResult<Page>(null);
         var page = _pages[^1];
@@ -95,7 +88,6 @@ public class Page : VisualElement
     }
 
     public string Title { get => Get<string>(); set => Set(value); }
-    public ImageSource IconImageSource { get => Get<ImageSource>(); set => Set(value); }
     public IList<ToolbarItem> ToolbarItems { get; } = new List<ToolbarItem>();
     public INavigation Navigation => Nav;
 
@@ -266,17 +258,13 @@ public class MenuItem : Element
     public ImageSource Icon { get => Get<ImageSource>(); set => Set(value); }
     public ImageSource IconImageSource { get => Get<ImageSource>(); set => Set(value); }
     public string StyleClass { get => Get<string>(); set => Set(value); }
-    public ICommand Command { get => Get<ICommand>(); set => Set(value); }
-    public object CommandParameter { get => Get<object>(); set => Set(value); }
 
     public event EventHandler Clicked;
 
     // A finger's tap: nothing happens on a disabled item.
     public void Activate()
     {
-        if (!IsEnabled) return;
-        Clicked?.Invoke(this, EventArgs.Empty);
-        if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
+        if (IsEnabled) Clicked?.Invoke(this, EventArgs.Empty);
     }
 }
 
@@ -287,10 +275,6 @@ public class ToolbarItem : MenuItem
 public class DataTemplate
 {
     readonly Func<object> _create;
-
-    public DataTemplate()
-    {
-    }
 
     public DataTemplate(Type type) : this(() => Activator.CreateInstance(type))
     {
@@ -323,7 +307,7 @@ public enum FlyoutDisplayOptions
 
 public enum PresentationMode
 {
-    NotAnimated = 1, Animated = 2, Modal = 4, ModalAnimated = 6, ModalNotAnimated = 5
+    Animated = 2, ModalAnimated = 6
 }
 
 // Element that takes the XAML children it is given (Shell wraps contents into sections and items).

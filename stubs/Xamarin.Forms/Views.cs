@@ -109,16 +109,10 @@ public class GestureRecognizer : Element, IGestureRecognizer
 public sealed class TapGestureRecognizer : GestureRecognizer
 {
     public int NumberOfTapsRequired { get; set; } = 1;
-    public ICommand Command { get; set; }
-    public object CommandParameter { get; set; }
 
     public event EventHandler Tapped;
 
-    public void SendTapped(View sender)
-    {
-        Tapped?.Invoke(sender, EventArgs.Empty);
-        if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
-    }
+    public void SendTapped(View sender) => Tapped?.Invoke(sender, EventArgs.Empty);
 }
 
 public class View : VisualElement
@@ -197,7 +191,6 @@ public class Grid : Layout<View>
     public IList<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
     public IList<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
     public double RowSpacing { get => Get(6.0); set => Set(value); }
-    public double ColumnSpacing { get => Get(6.0); set => Set(value); }
 
     public static int GetRow(BindableObject b) => (int)b.GetValue(RowProperty);
     public static void SetRow(BindableObject b, int value) => b.SetValue(RowProperty, value);
@@ -274,7 +267,6 @@ public class Button : View
     public double FontSize { get => Get(14.0); set => Set(value); }
     public int CornerRadius { get => Get(-1); set => Set(value); }
     public ICommand Command { get => Get<ICommand>(); set => Set(value); }
-    public object CommandParameter { get => Get<object>(); set => Set(value); }
 
     public event EventHandler Clicked;
 
@@ -283,7 +275,7 @@ public class Button : View
     {
         if (!IsEnabled) return;
         Clicked?.Invoke(this, EventArgs.Empty);
-        if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
+        Command?.Execute(null);
     }
 }
 
@@ -307,7 +299,6 @@ public class InputView : View
     public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
     public Keyboard Keyboard { get => Get(Keyboard.Default); set => Set(value); }
     public bool IsSpellCheckEnabled { get => Get(true); set => Set(value); }
-    public Color TextColor { get => Get<Color>(); set => Set(value); }
     public double FontSize { get => Get(14.0); set => Set(value); }
 
     public event EventHandler<TextChangedEventArgs> TextChanged;
@@ -330,9 +321,7 @@ public class Editor : InputView
 
 public abstract class ImageSource : Element
 {
-    public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-
-    public static implicit operator ImageSource(string file) => FromFile(file);
+    public static implicit operator ImageSource(string file) => new FileImageSource { File = file };
 }
 
 public sealed class FileImageSource : ImageSource
@@ -353,30 +342,17 @@ public class BoxView : View
 {
 }
 
-public sealed class CheckedChangedEventArgs : EventArgs
-{
-    public CheckedChangedEventArgs(bool value) => Value = value;
-
-    public bool Value { get; }
-}
-
 public class CheckBox : View
 {
-    public static readonly BindableProperty IsCheckedProperty = BindableProperty.Make<bool>(nameof(IsChecked), false, BindingMode.TwoWay,
-        (b, o, n) => ((CheckBox)b).CheckedChanged?.Invoke(b, new CheckedChangedEventArgs((bool)n)));
+    public static readonly BindableProperty IsCheckedProperty = BindableProperty.Make<bool>(nameof(IsChecked), false, BindingMode.TwoWay);
 
     public bool IsChecked { get => (bool)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
-
-    public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
 }
 
 public class Picker : View
 {
     public static readonly BindableProperty SelectedItemProperty = BindableProperty.Make<object>(nameof(SelectedItem), null, BindingMode.TwoWay,
         (b, o, n) => ((Picker)b).SelectedIndex = ((Picker)b).IndexOf(n));
-
-    public string Title { get => Get<string>(); set => Set(value); }
-    public Color TextColor { get => Get<Color>(); set => Set(value); }
 
     // The display texts; filled from ItemsSource when that is set.
     public IList<string> Items { get; } = new ObservableCollection<string>();
@@ -407,13 +383,9 @@ public class Picker : View
         set
         {
             var i = Math.Clamp(value, -1, Items.Count - 1);
-            if (!Set(i)) return;
-            SelectedItem = i < 0 ? null : ItemsSource != null ? ItemsSource[i] : Items[i];
-            SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+            if (Set(i)) SelectedItem = i < 0 ? null : ItemsSource != null ? ItemsSource[i] : Items[i];
         }
     }
-
-    public event EventHandler SelectedIndexChanged;
 
     int IndexOf(object item) => ItemsSource != null ? ItemsSource.IndexOf(item) : Items.IndexOf(item as string);
 
@@ -459,7 +431,6 @@ public class DatePicker : View
     }
 
     public string Format { get => Get("d"); set => Set(value); }
-    public Color TextColor { get => Get<Color>(); set => Set(value); }
 
     DateTime Clamp(DateTime d) => d < MinimumDate ? MinimumDate : d > MaximumDate ? MaximumDate : d;
 }
@@ -470,7 +441,6 @@ public class TimePicker : View
 
     public TimeSpan Time { get => (TimeSpan)GetValue(TimeProperty); set => SetValue(TimeProperty, value); }
     public string Format { get => Get("t"); set => Set(value); }
-    public Color TextColor { get => Get<Color>(); set => Set(value); }
 }
 
 public static class ViewExtensions

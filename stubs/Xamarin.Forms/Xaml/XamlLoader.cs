@@ -363,7 +363,7 @@ sealed class XamlLoader
             case "x:Reference":
                 return Names.TryGetValue(first, out found) ? found : throw new XamlParseException($"No element named {first}", e);
             case "OnPlatform":
-                var on = m.Args.FirstOrDefault(a => a.Key == Device.Android).Value ?? m.Args.FirstOrDefault(a => a.Key == "Default").Value;
+                var on = m.Args.FirstOrDefault(a => a.Key == Device.Android).Value;
                 return on == null ? Unset : Value(on, e);
             case "DataTemplate":
                 return new DataTemplate(ResolveTypeName(first, e));
