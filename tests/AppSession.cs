@@ -6,6 +6,7 @@ using System.Reflection;
 using Launchpad.GALVADOR;
 using Launchpad.GALVADOR.Models;
 using Launchpad.LIB.Models;
+using Launchpad.LIB.Models.Exchange;
 using Launchpad.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -118,6 +119,16 @@ namespace Launchpad.Tests
             Get<Entry>("entryPassword").Text = password;
             Get<Button>("buttonLogin").SendClicked();
             Until(() => Page.Title == "Missions" && Texts().Any(t => t.StartsWith("Updated at")));
+        }
+
+        /// <summary>Logs in, taps the mission in the Missions list, loads it and waits for the download to finish.</summary>
+        public void Download(long missionId = 101)
+        {
+            Login();
+            var list = Get<Syncfusion.ListView.XForms.SfListView>("SfvMissions");
+            list.TapItem(list.DataSource.DisplayItems.Cast<MissionExchange>().ToList().FindIndex(m => m.IdMission == missionId));
+            Answer("Load FOM #" + missionId, "Load");
+            Answer("Download complete", "OK");
         }
 
         public string Log(string file) => File.ReadAllText(Path.Combine(Documents, file));

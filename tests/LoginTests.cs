@@ -48,5 +48,7 @@ namespace Launchpad.Tests
                 Assert.Equal("Unable to authenticate user", s.Get<Label>("labelLoginMessage").Text);
             }
         }
+    
+
     }
 }
