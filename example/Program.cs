@@ -67,7 +67,7 @@ namespace Launchpad.GALVADOR.Host
         // Lets the work a command started run on the main thread until it rests a moment.
         static void Settle()
         {
-            var deadline = DateTime.UtcNow.AddSeconds(2);
+            var deadline = DateTime.UtcNow.AddMilliseconds(700);
             MainLoop.RunUntil(() => DateTime.UtcNow > deadline, TimeSpan.FromSeconds(3));
         }
 
