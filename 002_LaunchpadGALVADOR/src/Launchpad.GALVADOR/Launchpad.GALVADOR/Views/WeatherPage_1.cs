@@ -161,7 +161,7 @@ namespace Launchpad.GALVADOR.Views
             Http http = new Http(null, null);
             List<KpiForecast> kpis = await http.FetchKpi(App.SessionUser, mission.IdMission);
             WeatherModel wxd = await http.FetchWeather(App.SessionUser, mission.RefLatitude, mission.RefLongitude);
-            if (_wxdVM == null || wxd.SourceTime > _wxdVM.SourceTime)
+            if (_wxdVM?.Weather == null || wxd.SourceTime > _wxdVM.SourceTime)
             {
                 _wxdVM = new WeatherViewModel();
                 _kpiVM = new KpiForecastViewModel(null, null);
