@@ -53,6 +53,10 @@ namespace Launchpad.Tests
             foreach (var field in typeof(App).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Page)))
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.NonPublic)).Where(f => f.Name.StartsWith("_current")))
                 field.SetValue(null, field.Name == "_currentMission" ? null : "");
+            // a view a page keeps in a static field (FomPage's PDF viewer) would hold the last run's Shell alive
+            foreach (var field in typeof(App).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Page)))
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.NonPublic)).Where(f => typeof(Element).IsAssignableFrom(f.FieldType)))
+                field.SetValue(null, null);
             App = new App();
             App.SendStart();
             Run();
