@@ -180,6 +180,7 @@ namespace Launchpad.GALVADOR.Host
                 case Button button: return button.Text;
                 case SfChip chip: return chip.Text;
                 case SfCheckBox box: return box.Text;
+                case Image image: return image.Source?.ToString();
                 default: return null;
             }
         }

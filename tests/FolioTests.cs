@@ -44,7 +44,7 @@ namespace Launchpad.Tests
 
         static void TapNewFlight(AppSession s)
         {
-            var image = s.Get<Image>("imageNewFlight");
+            var image = AppSession.Views(s.Page).OfType<Image>().Single(i => i.Source.ToString() == "baseline_add_white_24");
             image.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(image);
             s.Run();
             Assert.IsType<FlightEntryPage>(s.Page);
