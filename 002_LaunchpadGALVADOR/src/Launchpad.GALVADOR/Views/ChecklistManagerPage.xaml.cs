@@ -16,10 +16,11 @@ namespace Launchpad.GALVADOR.Views
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ChecklistManagerPage : ContentPage
 	{
-		static string _currentMission;
+		string _currentMission;
 
 		Collection _checklistCollection;
 		string _fileName;
+		ChecklistPage _checklistPage;
 
 		bool _isMissionLoaded;
 
@@ -29,7 +30,8 @@ namespace Launchpad.GALVADOR.Views
 
 			MessagingCenter.Subscribe<ChecklistPage, bool>(this, "ChecklistClosed", (sender, checklistChanged) =>
 			{
-				ChecklistsCompleted(checklistChanged);
+				if (sender == _checklistPage) //Only the checklist this page opened: a manager of an earlier session may still be subscribed
+					ChecklistsCompleted(checklistChanged);
 			});
 		}
 
@@ -209,8 +211,8 @@ namespace Launchpad.GALVADOR.Views
 		private void LaunchChecklistPage(object checklist) //Must use object object type as that's what is passed in the Event Args
 		{
 			ChecklistViewModel checklistViewModel = (ChecklistViewModel)checklist;
-			ChecklistPage checklistPage = new ChecklistPage(ref checklistViewModel);
-			Navigation.PushAsync(checklistPage);
+			_checklistPage = new ChecklistPage(ref checklistViewModel);
+			Navigation.PushAsync(_checklistPage);
 		}
 
 		private async Task<string> TryDownload(string fileName)
@@ -268,11 +270,11 @@ namespace Launchpad.GALVADOR.Views
 			//Get latest timestamp from all checklists, store it with the group, and if it is complete hold it in the list for eventual return
 
 			string jsonChecklist;
-			DateTime timeCompleted = DateTime.MinValue;
 
 			var pageContent = stackChecklists.Children[0] as SfAccordion;
 			foreach (AccordionItem item in pageContent.Items)
 			{
+				DateTime timeCompleted = DateTime.MinValue;
 				bool groupCompleted = true;
 				ChecklistGroupViewModel group = (ChecklistGroupViewModel)item.BindingContext;
 				Grid groupGrid = (Grid)item.Content;
