@@ -127,7 +127,6 @@ namespace Launchpad.Server
 
                 case "initialisemission":
                     if ((refused = Mission(user, Id(tag), true, out m)) != null) return refused;
-                    m.MissionStatus = MissionState.Active;
                     var detail = Clone<MissionDetailExchange>(m);
                     detail.FileNameFOM = FomName(m);
                     detail.Operator = Data.Operators.Find(o => o.OperatorCode == m.OperatorCode);
