@@ -186,7 +186,9 @@ namespace Launchpad.Tests
                 s.Answer(message, answer);
                 if (answer == "No")
                     s.Answer("File not found!", "OK");
-                Assert.Equal(files, string.Join(" ", Directory.GetFiles(Notices(s)).Select(Path.GetFileName).OrderBy(f => f)));
+                Func<string> stored = () => string.Join(" ", Directory.GetFiles(Notices(s)).Select(Path.GetFileName).OrderBy(f => f));
+                s.Until(() => stored() == files);
+                Assert.Equal(files, stored());
                 Assert.Equal(files != "", s.Until(() => Pdf(s) != null, 2));
             }
         }
