@@ -129,10 +129,17 @@ namespace Launchpad.Tests
         public void Download(long missionId = 101)
         {
             Login();
-            var list = Get<Syncfusion.ListView.XForms.SfListView>("SfvMissions");
-            list.TapItem(list.DataSource.DisplayItems.Cast<MissionExchange>().ToList().FindIndex(m => m.IdMission == missionId));
+            TapMission(missionId);
             Answer("Load FOM #" + missionId, "Load");
             Answer("Download complete", "OK");
+        }
+
+        /// <summary>Taps the mission's row in the Missions list.</summary>
+        public void TapMission(long missionId)
+        {
+            var list = Get<Syncfusion.ListView.XForms.SfListView>("SfvMissions");
+            list.TapItem(list.DataSource.DisplayItems.Cast<MissionExchange>().ToList().FindIndex(m => m.IdMission == missionId));
+            Run();
         }
 
         public string Log(string file) => File.ReadAllText(Path.Combine(Documents, file));

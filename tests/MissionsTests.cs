@@ -87,7 +87,7 @@ namespace Launchpad.Tests
                 s.Download(101);
                 s.Start();
                 s.Login();
-                Tap(s, 101);
+                s.TapMission(101);
                 s.Answer("FOM #101, issue 2 now active.", "OK");
                 Assert.Equal("FOM_101_2", App.SessionSettings.MissionFolder);
                 Assert.True(((MissionExchange)Row(s, 101).BindingContext).IsSelected);
@@ -102,11 +102,11 @@ namespace Launchpad.Tests
             {
                 s.Download(101);
                 s.Get<SfSwitch>("switchShowAll").IsOn = true;
-                Tap(s, 104);
+                s.TapMission(104);
                 s.Answer("Locked", "OK");
-                Tap(s, 102);
+                s.TapMission(102);
                 s.Answer("Change to FOM #102?", "Cancel");
-                Tap(s, 102);
+                s.TapMission(102);
                 s.Answer("Change to FOM #102?", "Continue");
                 s.Answer("Load FOM #102, Issue 1 data from the server?", "Cancel");
                 Assert.Equal("FOM_101_2", App.SessionSettings.MissionFolder);
@@ -123,7 +123,7 @@ namespace Launchpad.Tests
             {
                 s.Login();
                 System.Threading.Tasks.Task.Run(() => s.Web.StopAsync()).Wait();
-                Tap(s, 102);
+                s.TapMission(102);
                 s.Answer("Load FOM #102", "Load");
                 s.Answer("Download failed", "OK");
                 Assert.IsType<MissionsPage>(s.Page);
@@ -167,7 +167,7 @@ namespace Launchpad.Tests
             using (var s = new AppSession())
             {
                 s.Login();
-                Tap(s, 102);
+                s.TapMission(102);
                 s.Alert().Answer("Load");
                 Assert.True(s.Until(() => s.Page is DownloadMissionPage));
                 Application.Current.SendBackButtonPressed();
@@ -229,12 +229,6 @@ namespace Launchpad.Tests
         {
             var frame = AppSession.Views(Row(s, id)).OfType<Frame>().First();
             return (((Label)frame.Content).Text, frame.BackgroundColor);
-        }
-
-        private static void Tap(AppSession s, long id)
-        {
-            List(s).TapItem(Shown(s).IndexOf(id));
-            s.Run();
         }
 
         /// <summary>Swipes the mission's row and taps Reset.</summary>
