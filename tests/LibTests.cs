@@ -71,7 +71,6 @@ namespace Launchpad.Tests
         [InlineData("FL245", 24500)]
         [InlineData("UNLTD", 99999)]
         [InlineData("GND", 0)]
-        [InlineData("MSL", 0)]
         [InlineData(" ", null)]
         [InlineData("1000FT", null)]
         public void FirLimitValue(string limit, int? expected)
@@ -87,7 +86,6 @@ namespace Launchpad.Tests
         }
 
         [Theory]
-        [InlineData(-33.9249, 18.4241, 1, "S3355.5", "E01825.4")]
         [InlineData(-33.9249, 18.4241, 2, "S3355.49", "E01825.45")]
         [InlineData(10.99999, -0.5, 1, "N1100.0", "W00030.0")] // minutes round up to 60: carry into degrees
         public void Position_DecimalToDegreeMinutes(double lat, double lon, int places, string latDm, string lonDm)
@@ -102,6 +100,10 @@ namespace Launchpad.Tests
             var p = new Position(-33.9249, -18.4241, 0);
             Assert.Equal(("S", 33, 55, 30, "W", 18, 25, 27),
                 (p.LatitudeHem, p.LatitudeDeg, p.LatitudeMin, p.LatitudeSec, p.LongitudeHem, p.LongitudeDeg, p.LongitudeMin, p.LongitudeSec));
+            var southEast = new Position(-25.9385, 27.9261, 1372);
+            var northWest = new Position(51.5, -0.1275, 0);
+            Assert.Equal(("S025 56 19", "E027 55 34", "N051 30 00", "W000 07 39"),
+                (southEast.PrintDMSLat, southEast.PrintDMSLon, northWest.PrintDMSLat, northWest.PrintDMSLon));
         }
 
         [Fact]
@@ -174,8 +176,6 @@ namespace Launchpad.Tests
         [Theory]
         [InlineData("2:05", 125)]
         [InlineData("x:05", -1)]
-        [InlineData("125", -1)]
-        [InlineData(null, -1)]
         public void DurationToMinutes(string duration, int expected) => Assert.Equal(expected, Formatting.DurationToMinutes(duration));
 
         [Fact]

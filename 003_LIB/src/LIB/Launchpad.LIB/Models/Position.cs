@@ -170,14 +170,7 @@ namespace Launchpad.LIB.Models
         {
             get
             {
-                if (_latitudeDeg < 0)
-                {
-                    return "S" + _latitudeDeg.ToString("000") + _latitudeMin.ToString(" 00") + _latitudeSec.ToString(" 00");
-                }
-                else
-                {
-                    return "N";
-                }
+                return _latitudeHem + _latitudeDeg.ToString("000") + _latitudeMin.ToString(" 00") + _latitudeSec.ToString(" 00");
             }
         }
 
@@ -185,14 +178,7 @@ namespace Launchpad.LIB.Models
         {
             get
             {
-                if (_longitudeDeg < 0)
-                {
-                    return "S" + _longitudeDeg.ToString("000") + _longitudeMin.ToString(" 00") + _longitudeSec.ToString(" 00");
-                }
-                else
-                {
-                    return "N";
-                }
+                return _longitudeHem + _longitudeDeg.ToString("000") + _longitudeMin.ToString(" 00") + _longitudeSec.ToString(" 00");
             }
         }
 
