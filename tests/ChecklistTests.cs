@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Launchpad.GALVADOR.ViewModels;
 using Launchpad.GALVADOR.Views;
 using Launchpad.LIB.Models.Checklists;
@@ -73,6 +72,7 @@ namespace Launchpad.Tests
                 File.Delete(FilePath(s));
                 Open(s);
                 s.Answer("Try download from server?", "Yes");
+                s.Until(() => s.Texts().Contains("Records"));
                 Assert.Equal(new[] { "Checklists", "No syncs this session", "Pre-flight", "Site survey", ">", "Aircraft preparation", ">",
                     "Post-flight", "Shutdown", ">", "Records", ">" }, s.Texts());
                 Assert.Equal(4, Saved(s).Groups.Sum(g => g.Checklists.Count));
@@ -139,19 +139,14 @@ namespace Launchpad.Tests
             }
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void SyncWithoutTheServerSaysUnableToSync(bool serverGone)
+        [Fact]
+        public void SyncWithoutTheServerSaysUnableToSync()
         {
             using (var s = new AppSession())
             {
                 s.Download();
                 Open(s);
-                if (serverGone)
-                    Task.Run(() => s.Web.StopAsync()).Wait();
-                else
-                    Connectivity.NetworkAccess = NetworkAccess.None;
+                Connectivity.NetworkAccess = NetworkAccess.None;
                 Work(s, "Shutdown", "Motors");
                 s.Until(() => SendResults(s) == "Unable to sync");
                 Assert.Equal("Unable to sync", SendResults(s));

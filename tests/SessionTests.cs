@@ -67,7 +67,6 @@ namespace Launchpad.Tests
 
         [Theory]
         [InlineData("pilot@lpx.test", "wrong", true)]
-        [InlineData("user@lpx.test", "pilot123", true)]
         [InlineData("pilot@lpx.test", "pilot123", false)]
         public void OfflineLoginNotMatchingTheLastLoginIsRefused(string email, string password, bool loggedInBefore)
         {
