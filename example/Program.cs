@@ -203,7 +203,7 @@ namespace Launchpad.GALVADOR.Host
                     CheckBox c => "[" + (c.IsChecked ? "x" : " ") + "] " + Name(c),
                     SfCheckBox c => "[" + (c.IsChecked == true ? "x" : " ") + "] " + c.Text,
                     SfSwitch s => "[switch " + Name(s) + (s.IsOn == true ? " on" : " off") + "]",
-                    SfChip chip => "[chip " + chip.Text + "]",
+                    SfChip chip => "[chip " + chip.Text + (((SfChipGroup)chip.Parent).SelectedItems?.Contains(chip) == true ? " (selected)" : "") + "]",
                     Picker p => "[picker " + Name(p) + ": " + (p.SelectedIndex < 0 ? "" : p.Items[p.SelectedIndex]) + "]",
                     DatePicker d => "[date " + Name(d) + ": " + d.Date.ToString("yyyy-MM-dd") + "]",
                     TimePicker t => "[time " + Name(t) + ": " + t.Time.ToString(@"hh\:mm") + "]",

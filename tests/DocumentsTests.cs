@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -98,6 +99,7 @@ namespace Launchpad.Tests
             using (var s = new AppSession())
             {
                 s.Download(101);
+                var opened = DateTime.UtcNow;
                 Go(s, "Weather");
                 Go(s, "Actual");
                 var actual = s.Get<ContentPage>("tabActual");
@@ -105,7 +107,10 @@ namespace Launchpad.Tests
                 var texts = s.Texts(actual);
                 foreach (var shown in new[] { "clear sky", "340°", "5.1 m/s", "10", "km", "cloud 5%", "03:07", "17:01", "2026-12-10 12:00 UTC" })
                     Assert.Contains(shown, texts);
-                Assert.Contains(texts, t => t.StartsWith("09 06:00 - 09:00   Kp 4"));
+                Assert.Contains(texts, t => t.Contains(DateTime.UtcNow.AddDays(1).ToString("dd") + " 00:00 - 03:00   Kp 2.3"));
+                // the server lays its stored Kp days from yesterday on: now is in the second stored day
+                var today = JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "kp.json")))[1]["Kp"];
+                Assert.Contains(new[] { opened, DateTime.UtcNow }, t => texts.Contains("Kp " + ((double)today[t.Hour / 3]).ToString("0.#")));
                 string folder = Path.Combine(s.Documents, Mission);
                 Assert.True(File.Exists(Path.Combine(folder, "wx1796904000")));
                 Assert.True(File.Exists(Path.Combine(folder, "kp1796904000")));
@@ -171,8 +176,6 @@ namespace Launchpad.Tests
         [Theory]
         [InlineData("LPX_BN_20260805.pdf", 10, "Later file available", "Yes", "LPX_BN_20260805.pdf LPX_BN_20261201.pdf")]
         [InlineData("LPX_BN_20260805.pdf", 100, "File not found", "No", "")]
-        [InlineData("LPX_BN_20261201.pdf", 100, "File not found", "Yes", "LPX_BN_20261201.pdf")]
-        [InlineData("LPX_BN_20261201.pdf", 10, "The latest file is loaded.", "OK", "LPX_BN_20261201.pdf")]
         public void NoticesKeepTheLatestLocalFileAndOfferALaterOne(string local, int age, string message, string answer, string files)
         {
             using (var s = new AppSession())

@@ -39,7 +39,7 @@ namespace Launchpad.Server
         private readonly string _files;
         private readonly List<PersonnelModel> _people;
         private readonly List<WeatherStation> _weather;
-        private readonly List<KpiForecast> _kp = new List<KpiForecast>();
+        private readonly List<double[]> _kpDays;
         private readonly Dictionary<string, PersonnelModel> _tokens = new Dictionary<string, PersonnelModel>();
         private long _nextFlightId;
 
@@ -55,15 +55,7 @@ namespace Launchpad.Server
             _people = Read<List<PersonnelModel>>(dataDir, "users.json");
             Data = Read<ServerData>(dataDir, "missions.json");
             _weather = Read<List<WeatherStation>>(dataDir, "weather.json");
-            foreach (var day in Read<List<JObject>>(dataDir, "kp.json"))
-            {
-                var start = DateTime.SpecifyKind((DateTime)day["Day"], DateTimeKind.Utc);
-                var values = day["Kp"].ToObject<double[]>();
-                for (int i = 0; i < values.Length; i++)
-                {
-                    _kp.Add(new KpiForecast(start.AddHours(3 * i), start.AddHours(3 * i + 3), values[i]));
-                }
-            }
+            _kpDays = Read<List<JObject>>(dataDir, "kp.json").Select(day => day["Kp"].ToObject<double[]>()).ToList();
             _nextFlightId = Data.Flights.Select(f => f.IdFlightFolio).DefaultIfEmpty(0).Max();
         }
 
@@ -196,14 +188,13 @@ namespace Launchpad.Server
                     var point = TagAs<double[]>(tag);
                     var station = _weather.OrderBy(w => Distance(w, point[0], point[1])).First();
                     var wx = Clone<WeatherModel>(station.Observations.OrderByDescending(o => o.SourceTime).First());
-                    var kp = _kp.Find(k => k.From <= wx.SourceTime && k.Until > wx.SourceTime);
+                    var kp = KpForecast().Find(k => k.From <= wx.SourceTime && k.Until > wx.SourceTime);
                     wx.KpIndex = kp == null ? 0 : (int)kp.Value;
                     return Json(wx);
 
                 case "kpindexforecast":
                     if ((refused = Mission(user, Id(tag), false, out m)) != null) return refused;
-                    var day = m.MissionStart.Date;
-                    return Json(_kp.Where(k => k.From >= day.AddDays(-1) && k.From < day.AddDays(3)).ToList());
+                    return Json(KpForecast());
 
                 case "getlatestfilename":
                     var mask = ((string)tag).Replace('\\', '/');
@@ -360,6 +351,14 @@ namespace Launchpad.Server
             double dx = (w.Longitude - longitude) * Math.Cos((w.Latitude + latitude) * Math.PI / 360);
             double dy = w.Latitude - latitude;
             return dx * dx + dy * dy;
+        }
+
+        /// <summary>The stored Kp days, in their order, laid onto consecutive days from the day before today (UTC), eight 3-hour periods a day.</summary>
+        private List<KpiForecast> KpForecast()
+        {
+            var first = DateTime.UtcNow.Date.AddDays(-1);
+            return _kpDays.SelectMany((values, d) => values.Select((kp, i) =>
+                new KpiForecast(first.AddDays(d).AddHours(3 * i), first.AddDays(d).AddHours(3 * i + 3), kp))).ToList();
         }
 
         private static IEnumerable<long> Ids(string list)
