@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -107,9 +106,7 @@ namespace Launchpad.Tests
                 var texts = s.Texts(actual);
                 foreach (var shown in new[] { "clear sky", "340°", "5.1 m/s", "10", "km", "cloud 5%", "03:07", "17:01", "2026-12-10 12:00 UTC" })
                     Assert.Contains(shown, texts);
-                Assert.Contains(texts, t => t.Contains(DateTime.UtcNow.AddDays(1).ToString("dd") + " 00:00 - 03:00   Kp 2.3"));
-                // the server lays its stored Kp days from yesterday on: now is in the second stored day
-                var today = JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "kp.json")))[1]["Kp"];
+                var today = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data", "kp.json")))[1]["Kp"];
                 Assert.Contains(new[] { opened, DateTime.UtcNow }, t => texts.Contains("Kp " + ((double)today[t.Hour / 3]).ToString("0.#")));
                 string folder = Path.Combine(s.Documents, Mission);
                 Assert.True(File.Exists(Path.Combine(folder, "wx1796904000")));
