@@ -175,6 +175,7 @@ namespace Launchpad.Tests
 
         [Theory]
         [InlineData("2:05", 125)]
+        [InlineData("-1:30", -90)]
         [InlineData("x:05", -1)]
         public void DurationToMinutes(string duration, int expected) => Assert.Equal(expected, Formatting.DurationToMinutes(duration));
 

@@ -55,7 +55,7 @@ namespace Common
         public int RtgFuelBurn { get; set; }
         public int InstrumentTime { get; set; }
         public int NightTime { get; set; }
-        bool InstrumentApproach { get; set; }
+        public bool InstrumentApproach { get; set; }
         public string TakeOffPF { get; set; }
         public int TakeOffsDay { get; set; }
         public int TakeOffsNight { get; set; }

@@ -4,7 +4,7 @@ namespace Launchpad.LIB.Models
 {
     public class KpiModel
     {
-        public List<KpiModel> KpiValues { get; set; }
+        public List<Kpi> KpiValues { get; set; }
 
         public class Kpi
         {

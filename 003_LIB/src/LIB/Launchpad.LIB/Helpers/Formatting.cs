@@ -28,7 +28,8 @@ namespace Launchpad.LIB.Helpers
             try
             {
                 var parts = duration.Split(':');
-                return int.Parse(parts[0]) * 60 + int.Parse(parts[1]);
+                var minutes = Math.Abs(int.Parse(parts[0])) * 60 + int.Parse(parts[1]);
+                return parts[0].StartsWith("-") ? -minutes : minutes;
             }
             catch 
             {
