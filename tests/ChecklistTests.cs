@@ -95,6 +95,9 @@ namespace Launchpad.Tests
                 Assert.Equal(new[] { message }, s.Texts());
                 Assert.False(s.Get<ToolbarItem>("toolBarSync").IsEnabled);
                 Assert.False(File.Exists(FilePath(s)));
+                Shell.Current.GoToTitle("Folio");
+                s.Run();
+                Assert.False(File.Exists(FilePath(s)), "leaving wrote a checklist that never loaded");
             }
         }
 
@@ -174,6 +177,7 @@ namespace Launchpad.Tests
                 Work(s, "Aircraft preparation", "Airframe", "Batteries", "Compass");
                 Work(s, "Site survey", "Hazards");
                 Assert.Equal(DateTime.MinValue, Saved(s, "Site survey").Completed);
+                Assert.Equal(DateTime.MinValue, Saved(s).Groups[0].Completed);
                 Assert.Equal("", Time(s, "Pre-flight"));
                 OpenChecklist(s, "Site survey");
                 s.Get<SfListView>("listItems").SwipeItem(1, 200);

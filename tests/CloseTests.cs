@@ -138,7 +138,9 @@ namespace Launchpad.Tests
                     held.Add(new FlightFolioModel { IdFlightFolio = 901, IdMission = 101, FolioStatus = "O", Registration = "ZT-UAV" }));
                 s.Get<Button>("butPublish").SendClicked();
                 s.Answer("Checklist incomplete", "Continue");
-                s.Answer("Closing the mission will lock it", "Continue");
+                Assert.Contains("Closing the mission will lock it", s.Alert().Message);
+                s.Alert().Answer("Continue");
+                Assert.True(s.Until(() => !s.Get<Button>("butPublish").IsEnabled), "the page was held while the server checked");
                 var alert = s.Alert();
                 Assert.StartsWith("Correct the following before closing:" + Environment.NewLine + "  - The flight folios differ", alert.Message);
                 Assert.DoesNotContain("checklists differ", alert.Message);

@@ -166,6 +166,7 @@ namespace Launchpad.Tests
                 Assert.True(s.Until(() => Pdf(s) != null));
                 Assert.Equal(new[] { "LPX_BN_20261201.pdf" }, Directory.GetFiles(Notices(s)).Select(Path.GetFileName));
                 s.Get<ToolbarItem>("toolBarRefresh").Activate();
+                Assert.Empty(Xamarin.Forms.Alert.Open); // the page goes on while the server looks for a later file
                 s.Answer("The latest file is loaded.", "OK");
             }
         }

@@ -63,8 +63,10 @@ namespace Launchpad.Tests
 
         static void Sync(AppSession s)
         {
-            s.Get<ToolbarItem>("toolBarSync").Activate();
-            s.Run();
+            var sync = s.Get<ToolbarItem>("toolBarSync");
+            sync.Activate();
+            Assert.Equal("Syncing with server...", LabelOf(s, "labelSyncResults").Text); // shown while the server answers
+            Assert.True(s.Until(() => sync.IsEnabled));
         }
 
         [Fact]

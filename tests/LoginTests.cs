@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Launchpad.GALVADOR;
 using Launchpad.GALVADOR.Views;
 using Newtonsoft.Json.Linq;
@@ -33,6 +35,10 @@ namespace Launchpad.Tests
                 var saved = JObject.Parse(File.ReadAllText(Path.Combine(s.Documents, "lastUser.json")));
                 Assert.Equal("pilot@lpx.test", (string)saved["Email"]);
                 Assert.NotEqual("pilot123", (string)saved["Password"]);
+                // without remember me only a salted hash is kept, not the password under its Base64
+                var kept = Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.UTF8.GetString(Convert.FromBase64String((string)saved["Password"]))));
+                Assert.StartsWith("PBKDF2:", kept);
+                Assert.DoesNotContain("pilot123", kept);
             }
         }
 

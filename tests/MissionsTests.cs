@@ -65,8 +65,9 @@ namespace Launchpad.Tests
                 s.Login();
                 s.Server.Data.Missions.Find(m => m.IdMission == 102).MissionStatus = MissionState.Closed;
                 s.Get<Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh>("pullToRefresh").Pull();
-                s.Run();
-                Assert.Equal(new long[] { 101 }, Shown(s));
+                Assert.True(s.Get<Syncfusion.XForms.PopupLayout.SfPopupLayout>("sfPU").IsOpen, "refreshing shows while the server answers");
+                Assert.True(s.Until(() => Shown(s).SequenceEqual(new long[] { 101 })));
+                Assert.False(s.Get<Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh>("pullToRefresh").IsRefreshing);
 
                 s.Start();
                 Connectivity.NetworkAccess = NetworkAccess.None;

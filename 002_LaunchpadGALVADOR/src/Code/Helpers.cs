@@ -14,8 +14,8 @@ namespace Launchpad.GALVADOR.Code
         /// <returns></returns>
         public static Int64 ToUnixTimestamp(DateTime target)
         {
-            var date = new DateTime(1970, 1, 1, 0, 0, 0, target.Kind);
-            return Convert.ToInt64((target - date).TotalSeconds);
+            var date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            return Convert.ToInt64(((target.Kind == DateTimeKind.Local ? target.ToUniversalTime() : target) - date).TotalSeconds);
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace Launchpad.GALVADOR.Views
                     // Disable publish button by this point, should not make it into a double-up
                     butPublish.IsEnabled = false;
 
-                    // Then this is a bit more complex -- we want it on a background thread so the busy popup actually works
+                    // Then this is a bit more complex -- we await it so the page stays responsive while the server checks
                     string report = editorReport.Text ?? "";
                     var chipsSelected = new Dictionary<string, string>();
                     if (chipsAdressees.SelectedItems != null)
@@ -115,7 +115,7 @@ namespace Launchpad.GALVADOR.Views
                         }
                     }
 
-                    List<string> check = Task.Run(() => http.CheckAndClose(App.SessionUser, report, chipsSelected)).GetAwaiter().GetResult();
+                    List<string> check = await http.CheckAndClose(App.SessionUser, report, chipsSelected);
 
                     if (check != null && check.Count == 1 && check[0] == "OK")
                     {

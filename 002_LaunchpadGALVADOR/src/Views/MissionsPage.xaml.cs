@@ -47,7 +47,7 @@ namespace Launchpad.GALVADOR.Views
             });
         }
 
-        private void LoadContent()
+        private async Task LoadContent()
         {
             LabelBottomMessage.IsVisible = false;
             LabelBottomMessage.Text = "";
@@ -65,10 +65,7 @@ namespace Launchpad.GALVADOR.Views
             if (NetworkAccess.InternetConnected())
             {
                 Http http = new Http();
-                _listMissions = Task.Run(async () =>
-                {
-                    return await http.FetchUserMissions(App.SessionUser);
-                }).GetAwaiter().GetResult();
+                _listMissions = await http.FetchUserMissions(App.SessionUser);
                 // Set the top message
                 LabelTopMessage.Text = String.IsNullOrEmpty(http.Result) ? "Updated at " + DateTime.UtcNow.ToString("HH:mm UTC") : http.Result;
                 string _jsonMissionData = JsonConvert.SerializeObject(_listMissions);
@@ -182,10 +179,10 @@ namespace Launchpad.GALVADOR.Views
             }
         }
 
-        public void PullToRefresh_Refreshing(object sender, EventArgs args)
+        public async void PullToRefresh_Refreshing(object sender, EventArgs args)
         {
             pullToRefresh.IsRefreshing = true;
-            LoadContent();
+            await LoadContent();
             pullToRefresh.IsRefreshing = false;
         }
 

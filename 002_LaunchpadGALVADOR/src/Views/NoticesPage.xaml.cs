@@ -113,7 +113,8 @@ namespace Launchpad.GALVADOR.Views
         {
             string msg = "";
             // check whether current file is the latest version. if not download and load. otherwise just load
-            bool? isLater = CheckIfLaterFile(ref currentFileName);
+            bool? isLater;
+            (isLater, currentFileName) = await CheckIfLaterFile(currentFileName);
             if (isLater == true) // later file no error
             {
                 // ask user and a) download or b) use current file or c) cancel
@@ -172,19 +173,19 @@ namespace Launchpad.GALVADOR.Views
             return msg;
         }
 
-        // sets given var to new latest file if later file
-        private bool? CheckIfLaterFile(ref string currentFileName)
+        // tells whether there is a later file, and gives the latest file name
+        private async Task<(bool?, string)> CheckIfLaterFile(string currentFileName)
         {
             string localFolder = Path.Combine("Uploads", "Operator", App.SessionUser.OperatorCode);
             string fileName = Path.Combine(localFolder, App.SessionUser.OperatorCode + "_BN_*.pdf");
             Http h = new Http();
 
-            var latestFileName = System.Threading.Tasks.Task.Run<string>(async () => await h.GetLatestFileName(App.SessionUser, fileName)).GetAwaiter().GetResult();
+            var latestFileName = await h.GetLatestFileName(App.SessionUser, fileName);
 
             if (!string.IsNullOrEmpty(h.Result))
             {
                 DisplayAlert("Notice update", "Couldn\'t check for later file. " + h.Result, "OK");
-                return null;
+                return (null, currentFileName);
 
             }
 
@@ -195,12 +196,12 @@ namespace Launchpad.GALVADOR.Views
             {
                 currentFileName = latestFileName;
                 FileIO.LogEvent("Later briefing file found, " + currentFileName);
-                return true;
+                return (true, currentFileName);
             }
 
             string olderMsg = string.IsNullOrEmpty(currentFileName) ? " - none" : currentFileName;
             FileIO.LogEvent("Later briefing file not found, current " + olderMsg);
-            return false;
+            return (false, currentFileName);
         }
 
         protected override void OnAppearing()

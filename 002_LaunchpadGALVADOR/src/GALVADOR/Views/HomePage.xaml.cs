@@ -6,6 +6,7 @@ using Launchpad.GALVADOR.Popups;
 using Launchpad.GALVADOR.Code;
 
 using System;
+using System.Security.Cryptography;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
@@ -32,6 +33,9 @@ namespace Launchpad.GALVADOR.Views
 
         private UserModel user;
 
+        // Without remember me only a salted hash of the password is kept, for the off-line check
+        private const string HashMark = "PBKDF2:";
+
 
         public HomePage()
         {
@@ -49,7 +53,7 @@ namespace Launchpad.GALVADOR.Views
                 {
                     user.Password = Base64Converter.ToString(user.Password);
                     entryUserName.Text = user.Email;
-                    entryPassword.Text = rememberMe == true ? user.Password : "";
+                    entryPassword.Text = rememberMe == true && !user.Password.StartsWith(HashMark) ? user.Password : "";
                 }
 
             }
@@ -94,7 +98,7 @@ namespace Launchpad.GALVADOR.Views
 
                 popupBusy.IsOpen = false;
 
-                App.SessionUser.Password = Base64Converter.ToBase64(App.SessionUser.Password);
+                App.SessionUser.Password = Base64Converter.ToBase64(rememberMe ? App.SessionUser.Password : HashPassword(App.SessionUser.Password, RandomNumberGenerator.GetBytes(16)));
                 json = JsonConvert.SerializeObject(App.SessionUser);
                 FileIO.WriteTextToFile("", "lastUser.json", json, true);
             }
@@ -102,7 +106,7 @@ namespace Launchpad.GALVADOR.Views
             {
                 // local checks only no drama
 
-                if (user != null && entryUserName.Text == user.Email && entryPassword.Text == user.Password)
+                if (user != null && entryUserName.Text == user.Email && PasswordMatches(entryPassword.Text, user.Password))
                 {
                     App.SessionUser = user;
                     FileIO.LogEvent(App.SessionUser.Email + " logged in off-line");
@@ -138,6 +142,16 @@ namespace Launchpad.GALVADOR.Views
                     break;
 
             }
+        }
+
+        private static string HashPassword(string password, byte[] salt)
+        {
+            return HashMark + Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(password ?? "", salt, 100000, HashAlgorithmName.SHA256, 32));
+        }
+
+        private static bool PasswordMatches(string password, string stored)
+        {
+            return stored.StartsWith(HashMark) ? stored == HashPassword(password, Convert.FromBase64String(stored.Split(':')[1])) : password == stored;
         }
     }
 }

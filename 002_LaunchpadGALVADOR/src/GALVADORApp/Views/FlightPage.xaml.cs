@@ -224,7 +224,7 @@ namespace Launchpad.GALVADOR.Views
             FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, "mission.json", JsonConvert.SerializeObject(_mission), true);
         }
 
-        private void ToolbarItem_SyncClicked(object sender, EventArgs e)
+        private async void ToolbarItem_SyncClicked(object sender, EventArgs e)
         {
             if (busySyncing) return;
 
@@ -239,7 +239,7 @@ namespace Launchpad.GALVADOR.Views
             try
             {
                 // Sync the flights with the server
-                var updatedList = Task.Run(async () => { return await http.SyncFlightFolios(App.SessionUser, _flightList); }).GetAwaiter().GetResult();
+                var updatedList = await http.SyncFlightFolios(App.SessionUser, _flightList);
 
                 if (http.Result == "" && updatedList != null)
                 {
@@ -263,7 +263,7 @@ namespace Launchpad.GALVADOR.Views
                 }
 
                 // Then get the flight meter data and update the 'hours remaining'
-                var totalMinutes = Task.Run(async () => { return await http.GetFlightMinutes(App.SessionUser, _mission.ListOfAircraft[0].Registration); }).GetAwaiter().GetResult();
+                var totalMinutes = await http.GetFlightMinutes(App.SessionUser, _mission.ListOfAircraft[0].Registration);
 
                 if(http.Result == "")
                 {

@@ -1,6 +1,7 @@
 using Launchpad.GALVADOR.Models;
 using Launchpad.LIB.Models;
 using System;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -8,9 +9,9 @@ namespace Launchpad.GALVADOR.Code
 {
     public static class Logout
     {
-        public static bool LogoutSession()
+        public static Task<bool> LogoutSession()
         {
-            var retVal = false; 
+            var retVal = new TaskCompletionSource<bool>();
             MainThread.BeginInvokeOnMainThread(async () =>
             {
                 var message = App.SessionSettings.MissionId > 0 ? "Close select mission and log out?" : "Close session and log out?";
@@ -23,11 +24,15 @@ namespace Launchpad.GALVADOR.Code
                     App.SessionUser = new UserModel();
 
                     Application.Current.MainPage = new AppShell();
-                    retVal = true; 
+                    retVal.SetResult(true);
+                }
+                else
+                {
+                    retVal.SetResult(false);
                 }
             });
 
-            return retVal;
+            return retVal.Task;
         }
     }
 }

@@ -55,6 +55,7 @@ namespace Launchpad.GALVADOR.Views
 			try
 			{
 				stackChecklists.Children.Clear();
+				_checklistCollection = null; //Not saved on leaving unless this mission's checklist loads
 
 				if (!FileIO.FileExists(App.SessionSettings.MissionFolder, _fileName)) //Try download
 				{
@@ -293,7 +294,7 @@ namespace Launchpad.GALVADOR.Views
 					}
 				}
 
-				group.checklistGroup.Completed = timeCompleted;
+				group.checklistGroup.Completed = groupCompleted ? timeCompleted : DateTime.MinValue;
 				group.TimeCompleted = groupCompleted ? timeCompleted : DateTime.MinValue;
 			}
 			jsonChecklist = SaveChecklist();
@@ -370,7 +371,7 @@ namespace Launchpad.GALVADOR.Views
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-			if (_isMissionLoaded)
+			if (_isMissionLoaded && _checklistCollection != null)
 			{
 				SaveChecklist();
 			}
