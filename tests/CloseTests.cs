@@ -136,12 +136,20 @@ namespace Launchpad.Tests
                 var held = s.Server.Data.Flights;
                 MessagingCenter.Subscribe<ClosePage, List<FlightFolioModel>>(subscriber, "FlightsSynced", (page, flights) =>
                     held.Add(new FlightFolioModel { IdFlightFolio = 901, IdMission = 101, FolioStatus = "O", Registration = "ZT-UAV" }));
+                // Once publish is disabled for the check, the main thread must get to other work before the answer.
+                // (the button comes from the sender: a capture beside `held` would keep this run's pages alive)
+                bool respondedDuringCheck = false;
+                s.Get<Button>("butPublish").PropertyChanged += (o, e) =>
+                {
+                    var publish = (Button)o;
+                    if (e.PropertyName == nameof(Button.IsEnabled) && !publish.IsEnabled)
+                        Device.BeginInvokeOnMainThread(() => respondedDuringCheck = !publish.IsEnabled && Alert.Open.Count == 0);
+                };
                 s.Get<Button>("butPublish").SendClicked();
                 s.Answer("Checklist incomplete", "Continue");
-                Assert.Contains("Closing the mission will lock it", s.Alert().Message);
-                s.Alert().Answer("Continue");
-                Assert.True(s.Until(() => !s.Get<Button>("butPublish").IsEnabled), "the page was held while the server checked");
+                s.Answer("Closing the mission will lock it", "Continue");
                 var alert = s.Alert();
+                Assert.True(respondedDuringCheck, "the page was held while the server checked");
                 Assert.StartsWith("Correct the following before closing:" + Environment.NewLine + "  - The flight folios differ", alert.Message);
                 Assert.DoesNotContain("checklists differ", alert.Message);
                 alert.Answer("OK");
