@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
@@ -18,35 +17,15 @@ using Xamarin.Forms.Xaml;
 namespace Launchpad.GALVADOR.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\WeatherPage.xaml")]
     public partial class WeatherPage : TabbedPage
     {
         private Stream pdfStream;
         private SfPdfViewer pdfViewerControl;
         private static string _currentMission;
 
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private ContentPage tabPdf;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Grid gridPdf;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private ContentPage tabActual;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Grid gridActWxMsg;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Grid gridActWx;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Grid gridActual;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Grid gridKpiForecast;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Syncfusion.SfGauge.XForms.SfLinearGauge sfgaugeKpi;
-        [GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private Button butUpdate;
+        public KpiForecastViewModel KpiVM { get; set; }
 
-        public KpiForecastViewModel _kpiVM { get; set; }
-
-        public WeatherViewModel _wxdVM { get; set; }
+        public WeatherViewModel WeatherVM { get; set; }
 
         public WeatherPage()
         {
@@ -58,13 +37,13 @@ namespace Launchpad.GALVADOR.Views
             SfPopupLayout busyPopup = BusyPopup.MakeBusyPopup(true, "Loading...", true, false, AnimationTypes.CircularMaterial);
             busyPopup.Show(false);
             gridPdf.Children.Clear();
-            if (App.SessionSettings.MissionId <= 0L || (int)App.SessionUser.SiteRole < 2)
+            if (App.SessionSettings.MissionId <= 0 || App.SessionUser.SiteRole < UserRole.Coordinator)
             {
                 busyPopup.IsOpen = false;
                 DisplayMessage("No active mission");
                 return;
             }
-            Title = "FOM " + App.SessionSettings.MissionId.ToString() + " - Issue " + App.SessionSettings.IssueNumber.ToString();
+            Title = "FOM " + App.SessionSettings.MissionId + " - Issue " + App.SessionSettings.IssueNumber;
             string folder = App.SessionSettings.MissionFolder;
             string fileName = folder.Replace("FOM", "SAWS") + ".pdf";
             string result;
@@ -131,8 +110,8 @@ namespace Launchpad.GALVADOR.Views
                 if (await DisplayAlert("Weather file not found", "Try download from server?", "Yes", "No"))
                 {
                     DisplayMessage("Downloading...");
-                    Http http = new Http(null, null);
-                    result = await http.DownloadFileAsync(App.SessionUser, App.SessionSettings.MissionFolder, fileName, null);
+                    Http http = new Http();
+                    result = await http.DownloadFileAsync(App.SessionUser, App.SessionSettings.MissionFolder, fileName);
                     gridPdf.Children.Clear();
                 }
                 else
@@ -158,24 +137,24 @@ namespace Launchpad.GALVADOR.Views
             }
             string missionJson = FileIO.ReadFileToText(App.SessionSettings.MissionFolder, "mission.json");
             MissionDetailExchange mission = JsonConvert.DeserializeObject<MissionDetailExchange>(missionJson);
-            Http http = new Http(null, null);
+            Http http = new Http();
             List<KpiForecast> kpis = await http.FetchKpi(App.SessionUser, mission.IdMission);
             WeatherModel wxd = await http.FetchWeather(App.SessionUser, mission.RefLatitude, mission.RefLongitude);
-            if (_wxdVM?.Weather == null || wxd.SourceTime > _wxdVM.SourceTime)
+            if (WeatherVM?.Weather == null || wxd.SourceTime > WeatherVM.SourceTime)
             {
-                _wxdVM = new WeatherViewModel();
-                _kpiVM = new KpiForecastViewModel(null, null);
+                WeatherVM = new WeatherViewModel();
+                KpiVM = new KpiForecastViewModel(null, null);
                 string timestamp = Helpers.ToUnixTimestamp(DateTime.UtcNow).ToString();
                 if (wxd.SourceTime > DateTime.MinValue)
                 {
-                    _wxdVM = new WeatherViewModel { Weather = wxd };
+                    WeatherVM = new WeatherViewModel { Weather = wxd };
                     timestamp = Helpers.ToUnixTimestamp(wxd.SourceTime).ToString();
                     string wxFileName = "wx" + timestamp;
                     FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, wxFileName, JsonConvert.SerializeObject(wxd), true);
                 }
                 if (kpis.Count > 0)
                 {
-                    _kpiVM = new KpiForecastViewModel(mission.MissionStart, kpis);
+                    KpiVM = new KpiForecastViewModel(mission.MissionStart, kpis);
                     string kpFileName = "kp" + timestamp;
                     FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, kpFileName, JsonConvert.SerializeObject(kpis), true);
                 }
@@ -184,17 +163,17 @@ namespace Launchpad.GALVADOR.Views
                     KpiForecast current = kpis.Find(ki => ki.From <= wxd.SourceTime & ki.Until > wxd.SourceTime);
                     wxd.KpIndex = current != null ? (int)current.Value : 0;
                 }
-                _kpiVM.Sunrise = _wxdVM.Sunrise;
-                _kpiVM.Sunset = _wxdVM.Sunset;
-                if (_wxdVM.Weather != null)
+                KpiVM.Sunrise = WeatherVM.Sunrise;
+                KpiVM.Sunset = WeatherVM.Sunset;
+                if (WeatherVM.Weather != null)
                 {
-                    gridActual.BindingContext = _wxdVM;
+                    gridActual.BindingContext = WeatherVM;
                 }
-                if (_kpiVM != null)
+                if (KpiVM != null)
                 {
-                    BindingContext = _kpiVM;
+                    BindingContext = KpiVM;
                 }
-                listWxVMs.Add(_wxdVM);
+                listWxVMs.Add(WeatherVM);
                 FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, wxListFileName, JsonConvert.SerializeObject(listWxVMs), true);
             }
             else if (wxd.SourceTime == DateTime.MinValue & kpis.Count == 0)
@@ -213,19 +192,19 @@ namespace Launchpad.GALVADOR.Views
                 wxFiles.Sort((x, y) => string.Compare(x, y));
                 string wxJson = FileIO.ReadFileToText(Path.Combine(App.SessionSettings.MissionFolder, wxFiles[wxFiles.Count - 1]));
                 WeatherModel wxd = JsonConvert.DeserializeObject<WeatherModel>(wxJson);
-                _wxdVM = new WeatherViewModel { Weather = wxd };
+                WeatherVM = new WeatherViewModel { Weather = wxd };
                 kpFiles.Sort((x, y) => string.Compare(x, y));
                 List<KpiForecast> kpis = JsonConvert.DeserializeObject<List<KpiForecast>>(FileIO.ReadFileToText(Path.Combine(App.SessionSettings.MissionFolder, kpFiles[kpFiles.Count - 1])));
-                _kpiVM = new KpiForecastViewModel(DateTime.UtcNow, kpis);
-                _kpiVM.Sunrise = _wxdVM.Sunrise;
-                _kpiVM.Sunset = _wxdVM.Sunset;
+                KpiVM = new KpiForecastViewModel(DateTime.UtcNow, kpis);
+                KpiVM.Sunrise = WeatherVM.Sunrise;
+                KpiVM.Sunset = WeatherVM.Sunset;
                 if (kpis.Count > 0)
                 {
                     KpiForecast current = kpis.Find(ki => ki.From <= wxd.SourceTime & ki.Until > wxd.SourceTime);
                     wxd.KpIndex = current != null ? (int)current.Value : 0;
                 }
-                gridActual.BindingContext = _wxdVM;
-                BindingContext = _kpiVM;
+                gridActual.BindingContext = WeatherVM;
+                BindingContext = KpiVM;
                 return;
             }
             GetWeatherData();
@@ -247,7 +226,7 @@ namespace Launchpad.GALVADOR.Views
             {
                 LoadContent();
             }
-            else if (Device.RuntimePlatform == "Android")
+            else if (Device.RuntimePlatform == Device.Android)
             {
                 LoadContent();
             }
@@ -255,9 +234,9 @@ namespace Launchpad.GALVADOR.Views
             {
                 LoadWeatherData();
             }
-            if (_kpiVM != null)
+            if (KpiVM != null)
             {
-                _kpiVM.CurrentUTC = DateTime.UtcNow;
+                KpiVM.CurrentUTC = DateTime.UtcNow;
             }
         }
 

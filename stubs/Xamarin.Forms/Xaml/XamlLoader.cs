@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -24,14 +23,6 @@ public sealed class XamlCompilationAttribute : Attribute
     public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) => XamlCompilationOptions = xamlCompilationOptions;
 
     public XamlCompilationOptions XamlCompilationOptions { get; set; }
-}
-
-[AttributeUsage(AttributeTargets.Class)]
-public sealed class XamlFilePathAttribute : Attribute
-{
-    public XamlFilePathAttribute([CallerFilePath] string filePath = "") => FilePath = filePath;
-
-    public string FilePath { get; }
 }
 
 public sealed class XamlParseException : Exception
