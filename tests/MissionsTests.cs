@@ -65,7 +65,7 @@ namespace Launchpad.Tests
                 s.Login();
                 s.Server.Data.Missions.Find(m => m.IdMission == 102).MissionStatus = MissionState.Closed;
                 s.Get<Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh>("pullToRefresh").Pull();
-                Assert.True(s.Get<Syncfusion.XForms.PopupLayout.SfPopupLayout>("sfPU").IsOpen, "refreshing shows while the server answers");
+                Assert.True(s.Get<Syncfusion.XForms.PopupLayout.SfPopupLayout>("busyPopup").IsOpen, "refreshing shows while the server answers");
                 Assert.True(s.Until(() => Shown(s).SequenceEqual(new long[] { 101 })));
                 Assert.False(s.Get<Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh>("pullToRefresh").IsRefreshing);
 

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using static Launchpad.LIB.Models.MissionModel;
 
 namespace Launchpad.GALVADOR.Views
 {
@@ -15,12 +16,12 @@ namespace Launchpad.GALVADOR.Views
     public partial class DownloadMissionPage : ContentPage
     {
         private readonly MissionExchange _mission;
-        private MissionDetailExchange _md;
+        private MissionDetailExchange _missionDetail;
         private bool downloadCompleted;
 
-        public DownloadMissionPage(ref MissionExchange mission, MissionDetailExchange md)
+        public DownloadMissionPage(ref MissionExchange mission, MissionDetailExchange missionDetail)
         {
-            this._md = md;
+            this._missionDetail = missionDetail;
             this._mission = mission;
             InitializeComponent();
         }
@@ -51,33 +52,30 @@ namespace Launchpad.GALVADOR.Views
             this.downloadCompleted = false;
             this.labelMessage.Text = "Navigating away from this page while downloading may cause unexpected results when viewing the mission.";
             labelProgress.Text = "Fetching mission information...";
-            var m = _mission.IdMission;
             labelProgress.Text = "Downloading mission files...";
 
-            App.SessionSettings.MissionId = _md.IdMission;
-            App.SessionSettings.IssueNumber = _md.IssueNumber;
+            App.SessionSettings.MissionId = _missionDetail.IdMission;
+            App.SessionSettings.IssueNumber = _missionDetail.IssueNumber;
 
 
             var uploadMatch = "_" + App.SessionSettings.MissionId.ToString() + "_" + App.SessionSettings.IssueNumber.ToString() + ".pdf";
             FileIO.CreateFolder(App.SessionSettings.MissionFolder);
 
-            var jdata = JsonConvert.SerializeObject(_md);
+            var jdata = JsonConvert.SerializeObject(_missionDetail);
             FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, "mission.json", jdata);
 
             List<DownloadInfo> fileList = new List<DownloadInfo>();
-            fileList.Add(new DownloadInfo { FileName = this._md.FileNameFOM, DisplayName = "Field Operations Manual", Progress = "queued", ProgressColor = Color.DimGray });
+            fileList.Add(new DownloadInfo { FileName = this._missionDetail.FileNameFOM, DisplayName = "Field Operations Manual", Progress = "queued", ProgressColor = Color.DimGray });
             var props = typeof(MissionDetailExchange).GetProperties();
-            int id = 1;
             string ignore = "filenotams fileweather filenamefom";
             foreach (var p in props)
             {
                 var pCheck = p.Name.ToLower();
-                if (pCheck.StartsWith("file") && !ignore.Contains(pCheck) && p.GetValue(_md) != null && !string.IsNullOrEmpty(p.GetValue(_md).ToString()))
+                if (pCheck.StartsWith("file") && !ignore.Contains(pCheck) && p.GetValue(_missionDetail) != null && !string.IsNullOrEmpty(p.GetValue(_missionDetail).ToString()))
                 {
                     var displayName = p.Name.Replace("File", "");
                     displayName = Regex.Replace(displayName, "[A-Z]", " $0").Trim();
-                    fileList.Add(new DownloadInfo() { FileName = p.GetValue(_md).ToString(), DisplayName = displayName, Progress = "queued", ProgressColor = Color.DimGray });
-                    id++;
+                    fileList.Add(new DownloadInfo() { FileName = p.GetValue(_missionDetail).ToString(), DisplayName = displayName, Progress = "queued", ProgressColor = Color.DimGray });
                 }
             }
 
@@ -92,18 +90,18 @@ namespace Launchpad.GALVADOR.Views
             for (int i = 0; i < count; i++)
             {
                 gridProgress.RowDefinitions.Add(new RowDefinition());
-                var label1 = new Label() { Text = fileList[i].DisplayName };
+                var labelName = new Label() { Text = fileList[i].DisplayName };
 
-                var label2 = new Label { BindingContext = fileList[i] };
-                label2.SetBinding(Label.TextProperty, "Progress");
-                label2.SetBinding(Label.TextColorProperty, "ProgressColor");
+                var labelFileProgress = new Label { BindingContext = fileList[i] };
+                labelFileProgress.SetBinding(Label.TextProperty, "Progress");
+                labelFileProgress.SetBinding(Label.TextColorProperty, "ProgressColor");
 
-                Grid.SetRow(label1, i);
-                Grid.SetColumn(label1, 0);
-                Grid.SetRow(label2, i);
-                Grid.SetColumn(label2, 1);
-                gridProgress.Children.Add(label1);
-                gridProgress.Children.Add(label2);
+                Grid.SetRow(labelName, i);
+                Grid.SetColumn(labelName, 0);
+                Grid.SetRow(labelFileProgress, i);
+                Grid.SetColumn(labelFileProgress, 1);
+                gridProgress.Children.Add(labelName);
+                gridProgress.Children.Add(labelFileProgress);
             }
 
             bool hasError = false;
@@ -142,7 +140,7 @@ namespace Launchpad.GALVADOR.Views
                 );
             await TaskDelay(2000);
 
-            this._mission.MissionStatus = 4;
+            this._mission.MissionStatus = (int)MissionState.Active;
 
             await Navigation.PopAsync();
 

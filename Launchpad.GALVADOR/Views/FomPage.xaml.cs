@@ -132,27 +132,26 @@ namespace Launchpad.GALVADOR.Views
             {
                 base.OnAppearing();
 
-                int iTest = LoadMission.ClearLoadOrContinue(_currentMission);
-                if (iTest == 0)
+                int loadOutcome = LoadMission.ClearLoadOrContinue(_currentMission);
+                if (loadOutcome == 0)
                 {
                     _currentMission = "";
                     DisplayMessage("No selected mission to display");
                     return;
                 }
-                else if (iTest == 1)
+                else if (loadOutcome == 1)
                 {
                     LoadContent();
                     return;
                 }
-                else //iTest == 2 assume selected
+                else //loadOutcome == 2 assume selected
                 {
                     if (Device.RuntimePlatform == Device.Android)
                         LoadContent();  // iOS does not need any update
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string debug = ex.Message;
             }
         }
 

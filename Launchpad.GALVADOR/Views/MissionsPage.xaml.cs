@@ -14,6 +14,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using static Launchpad.LIB.Models.MissionModel;
 
 namespace Launchpad.GALVADOR.Views
 {
@@ -24,7 +25,7 @@ namespace Launchpad.GALVADOR.Views
         // Set this to check for changes when appearing
         private static string _currentUser = "";
         private List<MissionExchange> _listMissions = new List<MissionExchange>();
-        private SfPopupLayout sfPU;
+        private SfPopupLayout busyPopup;
         private int _sfvMissionIndex = -1;
         private string _swipedMissionFolder = "";
 
@@ -38,7 +39,7 @@ namespace Launchpad.GALVADOR.Views
             });
             MessagingCenter.Subscribe<ClosePage, long>(this, "MissionClosed", (sender, missionId) =>
             {
-                _listMissions.Find(m => m.IdMission == missionId).MissionStatus = 5;
+                _listMissions.Find(m => m.IdMission == missionId).MissionStatus = (int)MissionState.Closed;
                 foreach (MissionExchange ml in _listMissions)
                 {
                     ml.IsSelected = false;
@@ -53,8 +54,8 @@ namespace Launchpad.GALVADOR.Views
             LabelBottomMessage.Text = "";
             LabelTopMessage.Text = "";
 
-            sfPU = BusyPopup.MakeBusyPopup(true, "Refreshing...", true, false, AnimationTypes.HorizontalTwoWay);
-            sfPU.Show();
+            busyPopup = BusyPopup.MakeBusyPopup(true, "Refreshing...", true, false, AnimationTypes.HorizontalTwoWay);
+            busyPopup.Show();
 
             if (String.IsNullOrEmpty(App.SessionUser.Email))
             {
@@ -68,15 +69,15 @@ namespace Launchpad.GALVADOR.Views
                 _listMissions = await http.FetchUserMissions(App.SessionUser);
                 // Set the top message
                 LabelTopMessage.Text = String.IsNullOrEmpty(http.Result) ? "Updated at " + DateTime.UtcNow.ToString("HH:mm UTC") : http.Result;
-                string _jsonMissionData = JsonConvert.SerializeObject(_listMissions);
-                FileIO.WriteTextToFile("", "missionlist.json", _jsonMissionData, true);
+                string jsonMissionData = JsonConvert.SerializeObject(_listMissions);
+                FileIO.WriteTextToFile("", "missionlist.json", jsonMissionData, true);
             }
             else
             {
                 if (FileIO.FileExists("", "missionlist.json"))
                 {
-                    string _jsonMissionData = FileIO.ReadFileToText("", "missionlist.json");
-                    _listMissions = JsonConvert.DeserializeObject<List<MissionExchange>>(_jsonMissionData);
+                    string jsonMissionData = FileIO.ReadFileToText("", "missionlist.json");
+                    _listMissions = JsonConvert.DeserializeObject<List<MissionExchange>>(jsonMissionData);
                     LabelTopMessage.Text = "No connection, previous list restored";
                 }
             }
@@ -89,61 +90,60 @@ namespace Launchpad.GALVADOR.Views
                 ml.IsSelected = (App.SessionSettings != null && App.SessionSettings.MissionId == ml.IdMission && App.SessionSettings.IssueNumber == ml.IssueNumber) ? true : false;
             }
 
-            sfPU.IsOpen = false;
+            busyPopup.IsOpen = false;
 
             SetMissionFilter(switchShowAll.IsOn.Value);
         }
 
         private async Task LoadMission(MissionExchange selectedMission)
         {
-            MissionExchange selMission = selectedMission;
             // Only published or active missions can be used.
-            if (selMission.MissionStatus != 3 && selMission.MissionStatus != 4)
+            if (selectedMission.MissionStatus != (int)MissionState.Published && selectedMission.MissionStatus != (int)MissionState.Active)
             {
                 await DisplayAlert("Locked", "Only published or active mission can be edited.", "OK");
                 return;
             }
 
             // Already loaded
-            if (App.SessionSettings.MissionId == selMission.IdMission & App.SessionSettings.IssueNumber == selMission.IssueNumber)
+            if (App.SessionSettings.MissionId == selectedMission.IdMission & App.SessionSettings.IssueNumber == selectedMission.IssueNumber)
             {
                 return;
             }
 
 
-            if (!((App.SessionSettings.MissionId == selMission.IdMission) & App.SessionSettings.IssueNumber == selMission.IssueNumber) & App.SessionSettings.MissionId > 0 & App.SessionSettings.IssueNumber > 0)
+            if (!((App.SessionSettings.MissionId == selectedMission.IdMission) & App.SessionSettings.IssueNumber == selectedMission.IssueNumber) & App.SessionSettings.MissionId > 0 & App.SessionSettings.IssueNumber > 0)
             {
                 bool changeMission = await DisplayAlert("Change", $"Change to FOM #{selectedMission.IdMission}?", "Continue", "Cancel");
                 if (!changeMission) return;
             }
 
-            long tmpMissionId = App.SessionSettings.MissionId;
-            int tmpMissionNo = App.SessionSettings.IssueNumber;
-            App.SessionSettings.MissionId = selMission.IdMission;
-            App.SessionSettings.IssueNumber = selMission.IssueNumber;
+            long previousMissionId = App.SessionSettings.MissionId;
+            int previousIssueNumber = App.SessionSettings.IssueNumber;
+            App.SessionSettings.MissionId = selectedMission.IdMission;
+            App.SessionSettings.IssueNumber = selectedMission.IssueNumber;
             // Case 1: the mission FOM data has been downloaded before
             if (FileIO.FolderExists(App.SessionSettings.MissionFolder))
             {
                 Shell.Current.FlyoutIsPresented = true;
-                string msg = "FOM #" + selMission.IdMission + ", issue " + selMission.IssueNumber + " now active.";
+                string msg = "FOM #" + selectedMission.IdMission + ", issue " + selectedMission.IssueNumber + " now active.";
                 await DisplayAlert("Ready", msg + " Select Field Operations from the menu to continue.", "OK");
             }
             // Case 2: no FOM data found, option to download it
             else
             {
-                string strMissionInfo = "FOM #" + selMission.IdMission + ", Issue " + selMission.IssueNumber.ToString();
-                string strTitle = $"Load FOM #{selMission.IdMission}, Issue {selMission.IssueNumber.ToString()} data from the server?";
-                bool load = await DisplayAlert(strMissionInfo, strTitle, "Load", "Cancel");
+                string strTitle = "FOM #" + selectedMission.IdMission + ", Issue " + selectedMission.IssueNumber.ToString();
+                string strMessage = $"Load FOM #{selectedMission.IdMission}, Issue {selectedMission.IssueNumber.ToString()} data from the server?";
+                bool load = await DisplayAlert(strTitle, strMessage, "Load", "Cancel");
                 if (load)
                 {
                     
-                    sfPU = BusyPopup.MakeBusyPopup(true, "Initializing...", true, false, AnimationTypes.Custom);
-                    sfPU.Show();
+                    busyPopup = BusyPopup.MakeBusyPopup(true, "Initializing...", true, false, AnimationTypes.Custom);
+                    busyPopup.Show();
 
                     Http http = new Http();
-                    MissionDetailExchange mdx = await http.InitialiseMission(App.SessionUser, selMission.IdMission);
+                    MissionDetailExchange mdx = await http.InitialiseMission(App.SessionUser, selectedMission.IdMission);
 
-                    sfPU.IsOpen = false;
+                    busyPopup.IsOpen = false;
 
                     // Failed with an error
                     if (mdx == null || mdx.IdMission <= 0)
@@ -158,24 +158,24 @@ namespace Launchpad.GALVADOR.Views
                         return;
                     }
 
-                    DownloadMissionPage dlmPage = new DownloadMissionPage(ref selMission, mdx);
+                    DownloadMissionPage dlmPage = new DownloadMissionPage(ref selectedMission, mdx);
                     await Navigation.PushAsync(dlmPage);
                 }
                 else // The user cancelled
                 {
-                    App.SessionSettings.MissionId = tmpMissionId;
-                    App.SessionSettings.IssueNumber = tmpMissionNo;
+                    App.SessionSettings.MissionId = previousMissionId;
+                    App.SessionSettings.IssueNumber = previousIssueNumber;
                 }
             }
 
-            if (!((App.SessionSettings.MissionId == tmpMissionId) & App.SessionSettings.IssueNumber == tmpMissionNo))
+            if (!((App.SessionSettings.MissionId == previousMissionId) & App.SessionSettings.IssueNumber == previousIssueNumber))
             {
                 foreach (MissionExchange ml in _listMissions)
                 {
                     ml.IsSelected = false;
                 }
 
-                selMission.IsSelected = true;
+                selectedMission.IsSelected = true;
             }
         }
 
@@ -189,7 +189,6 @@ namespace Launchpad.GALVADOR.Views
         private void PullToRefresh_Pulling(object sender, PullingEventArgs e)
         {
             e.Cancel = String.IsNullOrEmpty(App.SessionUser.Email) ? true : false;
-            double progress = e.Progress;
         }
 
         protected override void OnAppearing()
@@ -223,7 +222,6 @@ namespace Launchpad.GALVADOR.Views
 
         private async void TapGestureRecognizerRemove_Tapped(object sender, EventArgs e)
         {
-            int index = _sfvMissionIndex;
             string missionFolder = _swipedMissionFolder;
             string strTitle = missionFolder.Replace("_", " ");
             if (_swipedMissionFolder == App.SessionSettings.MissionFolder)
@@ -305,7 +303,7 @@ namespace Launchpad.GALVADOR.Views
         private bool FilterMissions(object obj)
         {
             MissionExchange me = obj as MissionExchange;
-            if (me.MissionStatus == 4 | me.MissionStatus == 3) return true;
+            if (me.MissionStatus == (int)MissionState.Active | me.MissionStatus == (int)MissionState.Published) return true;
             else return false;
         }
     }

@@ -26,7 +26,7 @@ namespace Launchpad.GALVADOR.Views
             gridPdf.Children.Clear();
 
             if ((App.SessionSettings.MissionId <= 0) ||
-                    ((int)App.SessionUser.SiteRole < 2))
+                    (App.SessionUser.SiteRole < LIB.Models.UserRole.Coordinator))
             {
                 DisplayMessage("No active mission");
                 return;
@@ -90,7 +90,7 @@ namespace Launchpad.GALVADOR.Views
             Title = null;
             gridPdf.Children.Clear();
 
-            Label LabelMessage = new Label
+            Label labelMessage = new Label
             {
                 Text = msg,
                 HorizontalOptions = LayoutOptions.Center,
@@ -98,7 +98,7 @@ namespace Launchpad.GALVADOR.Views
                 HorizontalTextAlignment = TextAlignment.Center
             };
 
-            gridPdf.Children.Add(LabelMessage);
+            gridPdf.Children.Add(labelMessage);
         }
 
         async Task<string> TryDownload(string fileName)
@@ -116,8 +116,8 @@ namespace Launchpad.GALVADOR.Views
                 {
                     DisplayMessage("Downloading...");
 
-                    Http h = new Http();
-                    errorMessage = await h.DownloadFileAsync(
+                    Http http = new Http();
+                    errorMessage = await http.DownloadFileAsync(
                         App.SessionUser,
                         App.SessionSettings.MissionFolder,
                         fileName);
@@ -141,14 +141,14 @@ namespace Launchpad.GALVADOR.Views
         {
             base.OnAppearing();
 
-            int breakPoint = LoadMission.ClearLoadOrContinue(_currentMission);
-            if (breakPoint == 0)
+            int loadOutcome = LoadMission.ClearLoadOrContinue(_currentMission);
+            if (loadOutcome == 0)
             {
                 _currentMission = "";
                 DisplayMessage("No selected mission to display");
                 return;
             }
-            else if (breakPoint == 1)
+            else if (loadOutcome == 1)
             {
                 LoadContent();
                 return;
