@@ -15,21 +15,21 @@ namespace Launchpad.GALVADOR.ViewModels
     {
         private ObservableCollection<Item> _items;
 
-        public Checklist checklists { get; set; }
+        public Checklist checklist { get; set; }
 
-        public string ChecklistName => checklists.ChecklistName;
+        public string ChecklistName => checklist.ChecklistName;
 
-        public ObservableCollection<Item> Items => _items ?? (_items = new ObservableCollection<Item>(checklists.Items ?? new List<Item>()));
+        public ObservableCollection<Item> Items => _items ?? (_items = new ObservableCollection<Item>(checklist.Items ?? new List<Item>()));
 
         /// <summary>
         /// The checklist's completed time, MinValue while not completed
         /// </summary>
         public DateTime TimeCompleted
         {
-            get { return checklists.Completed; }
+            get { return checklist.Completed; }
             set
             {
-                checklists.Completed = value;
+                checklist.Completed = value;
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(IsCompleted));
                 OnPropertyChanged(nameof(TimeCompletedFormated));
@@ -37,11 +37,11 @@ namespace Launchpad.GALVADOR.ViewModels
             }
         }
 
-        public bool IsCompleted => checklists.Completed > DateTime.MinValue;
+        public bool IsCompleted => checklist.Completed > DateTime.MinValue;
 
-        public string TimeCompletedFormated => FormatTime(checklists.Completed);
+        public string TimeCompletedFormated => FormatTime(checklist.Completed);
 
-        public Color TitleBackgroundColor => CompletedColor(checklists.Completed);
+        public Color TitleBackgroundColor => CompletedColor(checklist.Completed);
 
         internal static string FormatTime(DateTime timeCompleted)
         {

@@ -23,7 +23,7 @@ namespace Launchpad.GALVADOR.ViewModels
                 if (Weather.Visibility <= 2500) 
                     return Weather.Visibility;
                 else
-                    return Math.Round((double)Weather.Visibility / 1000, 1);
+                    return Math.Round(Weather.Visibility / 1000, 1);
             }
         }
         public string VisibilityUnit

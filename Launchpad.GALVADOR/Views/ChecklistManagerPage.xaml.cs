@@ -109,12 +109,12 @@ namespace Launchpad.GALVADOR.Views
 			};
 
 			//Include group title in binding now we have ChecklistGroupViewModel
-			AccordionItem a = new AccordionItem() { BindingContext = checklistGroupVM };
-			Grid grid1 = new Grid { Padding = new Thickness(10, 0, 10, 0) };
+			AccordionItem accordionItem = new AccordionItem() { BindingContext = checklistGroupVM };
+			Grid gridHeader = new Grid { Padding = new Thickness(10, 0, 10, 0) };
 
 			//Completed time for group
-			grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
-			grid1.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+			gridHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
+			gridHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
 
 			//Completed time
@@ -128,46 +128,46 @@ namespace Launchpad.GALVADOR.Views
 			};
 			labelTimeCompleted.SetBinding(Label.TextProperty, "TimeCompletedFormated");
 
-			Frame f = new Frame() { CornerRadius = 3, BorderColor = Color.White, Padding = new Thickness(0), Margin = new Thickness(3) };
-			f.Content = labelTimeCompleted;
-			f.SetBinding(BackgroundColorProperty, "TitleBackgroundColor");
+			Frame frame = new Frame() { CornerRadius = 3, BorderColor = Color.White, Padding = new Thickness(0), Margin = new Thickness(3) };
+			frame.Content = labelTimeCompleted;
+			frame.SetBinding(BackgroundColorProperty, "TitleBackgroundColor");
 
-			Grid.SetColumn(f, 0);
+			Grid.SetColumn(frame, 0);
 
 			Label labelGroup = new Label { TextColor = Color.White, Text = checklistGroupVM.GroupName, HeightRequest = 40, VerticalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
 			Grid.SetColumn(labelGroup, 1);
 
-			grid1.Children.Add(f);
-			grid1.Children.Add(labelGroup);
-			a.HeaderBackgroundColor = Color.FromHex("#2F2F2F");
-			a.IconColor = Color.White;
-			a.Header = grid1;
+			gridHeader.Children.Add(frame);
+			gridHeader.Children.Add(labelGroup);
+			accordionItem.HeaderBackgroundColor = Color.FromHex("#2F2F2F");
+			accordionItem.IconColor = Color.White;
+			accordionItem.Header = gridHeader;
 
 			//Individual checklists
-			Grid grid2 = new Grid { Padding = new Thickness(0, 5, 0, 0), BackgroundColor = Color.FromHex("#FFFFFF") }; //The list
+			Grid gridChecklists = new Grid { Padding = new Thickness(0, 5, 0, 0), BackgroundColor = Color.FromHex("#FFFFFF") }; //The list
 
 			for (int i = 0; i < checklistGroupVM.checklistGroup.Checklists.Count; i++)
 			{
-				ChecklistViewModel checklistsVM = new ChecklistViewModel()
+				ChecklistViewModel checklistVM = new ChecklistViewModel()
 				{
-					checklists = checklistGroupVM.checklistGroup.Checklists[i]
+					checklist = checklistGroupVM.checklistGroup.Checklists[i]
 				};
 
-				Grid g = new Grid
+				Grid gridChecklist = new Grid
 				{
 					Padding = new Thickness(10, 0, 10, 0),
 					Margin = new Thickness(10, 0, 10, 0),
-					BindingContext = checklistsVM,
+					BindingContext = checklistVM,
 					BackgroundColor = Color.FromHex("#8F8F8F")
 				};
 
 				//Completed time for checklist
-				g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
-				g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-				g.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(12, GridUnitType.Absolute) });
+				gridChecklist.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50, GridUnitType.Absolute) });
+				gridChecklist.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+				gridChecklist.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(12, GridUnitType.Absolute) });
 
 				//Completed time
-				Label labelTimeCompletedG = new Label
+				Label labelChecklistTimeCompleted = new Label
 				{
 					TextColor = Color.White,
 					HorizontalTextAlignment = TextAlignment.Center,
@@ -176,37 +176,37 @@ namespace Launchpad.GALVADOR.Views
 					FontSize = Device.GetNamedSize(NamedSize.Caption, typeof(Label))
 				};
 
-				labelTimeCompletedG.SetBinding(Label.TextProperty, "TimeCompletedFormated");
+				labelChecklistTimeCompleted.SetBinding(Label.TextProperty, "TimeCompletedFormated");
 
-				Frame fg = new Frame() { CornerRadius = 3, BorderColor = Color.White, Padding = new Thickness(0), Margin = new Thickness(3) };
-				fg.Content = labelTimeCompletedG;
-				fg.SetBinding(BackgroundColorProperty, "TitleBackgroundColor");
+				Frame frameChecklist = new Frame() { CornerRadius = 3, BorderColor = Color.White, Padding = new Thickness(0), Margin = new Thickness(3) };
+				frameChecklist.Content = labelChecklistTimeCompleted;
+				frameChecklist.SetBinding(BackgroundColorProperty, "TitleBackgroundColor");
 
-				Grid.SetColumn(fg, 0);
+				Grid.SetColumn(frameChecklist, 0);
 
 
-				Label checklistName = new Label { TextColor = Color.White, Text = checklistsVM.ChecklistName, HeightRequest = 40, VerticalTextAlignment = TextAlignment.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
+				Label checklistName = new Label { TextColor = Color.White, Text = checklistVM.ChecklistName, HeightRequest = 40, VerticalTextAlignment = TextAlignment.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
 				Grid.SetColumn(checklistName, 1);
 
 				Label arrowForNav = new Label { TextColor = Color.White, Text = ">", HeightRequest = 40, VerticalTextAlignment = TextAlignment.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)) };
 				Grid.SetColumn(arrowForNav, 2);
 
 
-				g.Children.Add(fg);
-				g.Children.Add(checklistName);
-				g.Children.Add(arrowForNav);
+				gridChecklist.Children.Add(frameChecklist);
+				gridChecklist.Children.Add(checklistName);
+				gridChecklist.Children.Add(arrowForNav);
 
 				//Tap actions
 				var tapGestureRecognizer = new TapGestureRecognizer();
 				tapGestureRecognizer.Tapped += (s, e) =>
 				{
-					LaunchChecklistPage(checklistsVM);
+					LaunchChecklistPage(checklistVM);
 				};
-				g.GestureRecognizers.Add(tapGestureRecognizer);
-				grid2.Children.Add(g, 0, i);
+				gridChecklist.GestureRecognizers.Add(tapGestureRecognizer);
+				gridChecklists.Children.Add(gridChecklist, 0, i);
 			}
-			a.Content = grid2;
-			return a;
+			accordionItem.Content = gridChecklists;
+			return accordionItem;
 		}
 
 		private void LaunchChecklistPage(object checklist) //Must use object object type as that's what is passed in the Event Args
@@ -234,8 +234,8 @@ namespace Launchpad.GALVADOR.Views
 					string checklistFile = await httpFile.DownloadChecklists(App.SessionUser, App.SessionSettings.MissionId);
 					if (checklistFile != null && !string.IsNullOrEmpty(checklistFile))
 					{
-						string filepath = fileName.Substring(fileName.LastIndexOf("\\") + 1);
-						FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, filepath, checklistFile, true);
+						string localFileName = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+						FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, localFileName, checklistFile, true);
 						msg = ""; //Error messages for file not found may mislead or be misleading as can't know whether file was previously downloaded
 					}
 					stackChecklists.Children.Clear();
@@ -261,8 +261,8 @@ namespace Launchpad.GALVADOR.Views
 			stackMessage.Children.Clear();
 			stackMessage.IsVisible = true;
 
-			Label lb = new Label { Text = msg, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center };
-			stackMessage.Children.Add(lb);
+			Label label = new Label { Text = msg, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center };
+			stackMessage.Children.Add(label);
 		}
 
 		private void ChecklistsCompleted(bool lastChecklistChanged)

@@ -37,7 +37,7 @@ namespace Launchpad.GALVADOR.Views
             chipsAdressees.SelectedItems = null;
         }
 
-        private SfPopupLayout sfPU;
+        private SfPopupLayout busyPopup;
 
         /// <summary>
         /// Publish the form and perform the validation required
@@ -82,14 +82,14 @@ namespace Launchpad.GALVADOR.Views
                     MissionDetailExchange mission = JsonConvert.DeserializeObject<MissionDetailExchange>(missionfile);
                     Http http = new Http();
 
-                    sfPU = BusyPopup.MakeBusyPopup(true, "Performing final actions...");
-                    sfPU.Show();
+                    busyPopup = BusyPopup.MakeBusyPopup(true, "Performing final actions...");
+                    busyPopup.Show();
                     // Incase there are user edits to finalise since last check/sync
                     // For this sync, we just need to be informed of response status.
-                    var f = await http.SyncFlightFolios(App.SessionUser, mission.ListOfFlights);
+                    var syncedFlights = await http.SyncFlightFolios(App.SessionUser, mission.ListOfFlights);
                     if (http.Result == "")
                     {
-                        mission.ListOfFlights = f;
+                        mission.ListOfFlights = syncedFlights;
 
                         FileIO.WriteTextToFile(App.SessionSettings.MissionFolder, "mission.json", JsonConvert.SerializeObject(mission), true);
                         MessagingCenter.Send<ClosePage, List<LIB.Models.FlightFolioModel>>(this, "FlightsSynced", mission.ListOfFlights);
@@ -97,9 +97,9 @@ namespace Launchpad.GALVADOR.Views
 
                     // Then upload inputs one more time (checklist), because it might be incomplete due to all the legacy validation
                     await http.UploadString(App.SessionUser, "CHKL", mission.IdMission, checklisttext);
-                    var actioncache = FileIO.ReadFileToText(App.SessionSettings.MissionFolder, "listWxVm.json");
-                    await http.UploadString(App.SessionUser, "ACTW", mission.IdMission, actioncache);
-                    sfPU.IsOpen = false;
+                    var weatherList = FileIO.ReadFileToText(App.SessionSettings.MissionFolder, "listWxVm.json");
+                    await http.UploadString(App.SessionUser, "ACTW", mission.IdMission, weatherList);
+                    busyPopup.IsOpen = false;
 
                     // Disable publish button by this point, should not make it into a double-up
                     butPublish.IsEnabled = false;
@@ -131,19 +131,19 @@ namespace Launchpad.GALVADOR.Views
                     else if (check != null && check.Count > 0 && check[0] != "OK")
                     {
                         // The server reported data issues that must be resolved before continuing
-                        string s = "Correct the following before closing:";
+                        string message = "Correct the following before closing:";
                         foreach (var item in check)
                         {
-                            s += Environment.NewLine + "  - " + item;
+                            message += Environment.NewLine + "  - " + item;
                         }
-                        DisplayAlert("Required", s, "OK");
+                        DisplayAlert("Required", message, "OK");
                     }
                     else
                     {
                         DisplayAlert("Mission", "Unkown problem closing the report. Try again and contact support if this persists.", "OK");
                     }
                     butPublish.IsEnabled = true;
-                    sfPU.IsOpen = false;
+                    busyPopup.IsOpen = false;
                 }
             });
         }
@@ -194,8 +194,8 @@ namespace Launchpad.GALVADOR.Views
             stackOuter.IsVisible = false;
             stackMessage.Children.Clear();
             stackMessage.IsVisible = true;
-            Label l = new Label() { Text = msg, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
-            stackMessage.Children.Add(l);
+            Label label = new Label() { Text = msg, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand };
+            stackMessage.Children.Add(label);
         }
 
         public class EmailAddress

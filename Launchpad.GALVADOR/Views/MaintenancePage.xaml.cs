@@ -30,12 +30,8 @@ namespace Launchpad.GALVADOR.Views
             this.Title = "Maintenence";
 
 
-            Http httpAircraftMaint = new Http(null, null);
-            List<AircraftMaintModel> tempMaintList = await httpAircraftMaint.GetAircraftList(App.SessionUser);
-
-
-
-            dataGridAircraft.ItemsSource = tempMaintList;
+            Http httpAircraftMaint = new Http();
+            dataGridAircraft.ItemsSource = await httpAircraftMaint.GetAircraftList(App.SessionUser);
         }
 
         private void OnTappedNewFlight (object sender, EventArgs args)
@@ -48,8 +44,8 @@ namespace Launchpad.GALVADOR.Views
 
         private FlightFolioModel InitNewFlight()
         {
-            DateTime temp = DateTime.UtcNow;
-            DateTime offBlocksTime = new DateTime (temp.Year, temp.Month, temp.Day, temp.Hour, temp.Minute, 0, temp.Kind);
+            DateTime nowUtc = DateTime.UtcNow;
+            DateTime offBlocksTime = new DateTime (nowUtc.Year, nowUtc.Month, nowUtc.Day, nowUtc.Hour, nowUtc.Minute, 0, nowUtc.Kind);
 
             FlightFolioModel newFlight = new FlightFolioModel
             {
@@ -81,9 +77,9 @@ namespace Launchpad.GALVADOR.Views
 
         private bool FilterDeletedFlights (object obj)
         {
-            FlightFolioModel temp = obj as FlightFolioModel;
+            FlightFolioModel flight = obj as FlightFolioModel;
      
-            return !(temp.FolioStatus.ToLower().Contains("d"));
+            return !(flight.FolioStatus.ToLower().Contains("d"));
         }
 
         private void DisplayMessage(string msg)
@@ -155,9 +151,9 @@ namespace Launchpad.GALVADOR.Views
 
         private void lvwFlights_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
-            FlightFolioModel t = e.ItemData as FlightFolioModel;
+            FlightFolioModel flight = e.ItemData as FlightFolioModel;
 
-            FlightEntryPage flightEntryPage = new FlightEntryPage(_mission, t);
+            FlightEntryPage flightEntryPage = new FlightEntryPage(_mission, flight);
 
             Navigation.PushAsync(flightEntryPage);
         }

@@ -28,8 +28,8 @@ namespace Launchpad.GALVADOR.Views
 
         private async Task LoadContent(bool checkForUpdate = true)
         {
-            SfPopupLayout sfPU = BusyPopup.MakeBusyPopup(true, "Loading...", true, false, AnimationTypes.Cube);
-            sfPU.Show(false);
+            SfPopupLayout busyPopup = BusyPopup.MakeBusyPopup(true, "Loading...", true, false, AnimationTypes.Cube);
+            busyPopup.Show(false);
             gridPdf.Children.Clear();
 
             if (App.SessionUser.SiteRole < LIB.Models.UserRole.User) // User role
@@ -70,7 +70,7 @@ namespace Launchpad.GALVADOR.Views
             }
 
             DisplayMessage(msg);
-            sfPU.IsOpen = false;
+            busyPopup.IsOpen = false;
 
         }
 
@@ -97,15 +97,15 @@ namespace Launchpad.GALVADOR.Views
 
             this.Title = null;
             // create the label
-            Label lab = new Label();
-            lab.Text = msg;
-            lab.HorizontalTextAlignment = TextAlignment.Center;
-            lab.HorizontalOptions = LayoutOptions.Center;
-            lab.VerticalOptions = LayoutOptions.Center;
+            Label label = new Label();
+            label.Text = msg;
+            label.HorizontalTextAlignment = TextAlignment.Center;
+            label.HorizontalOptions = LayoutOptions.Center;
+            label.VerticalOptions = LayoutOptions.Center;
 
             // display it
             gridPdf.Children.Clear();
-            gridPdf.Children.Add(lab);
+            gridPdf.Children.Add(label);
 
         }
 
@@ -147,16 +147,15 @@ namespace Launchpad.GALVADOR.Views
                     DisplayMessage("Downloading...");
 
                     // this is the location of the remote archive
-                    string relPath = Path.Combine(new string[] { "Uploads",    // root folder of internet host
+                    string remotePath = Path.Combine(new string[] { "Uploads",    // root folder of internet host
                                                                    "Operator",
                                                                    App.SessionUser.OperatorCode,
                                                                    fileName }); // this is name of the file to download
-                    string fullPath = relPath;
 
                     // call web service and also unzip and move to local app folder
 
-                    Http h = new Http();
-                    msg = await h.DownloadFileAsync(App.SessionUser, Path.Combine("Operator", App.SessionUser.OperatorCode), fileName, fullPath);
+                    Http http = new Http();
+                    msg = await http.DownloadFileAsync(App.SessionUser, Path.Combine("Operator", App.SessionUser.OperatorCode), fileName, remotePath);
 
                 }
                 else
@@ -176,15 +175,15 @@ namespace Launchpad.GALVADOR.Views
         // tells whether there is a later file, and gives the latest file name
         private async Task<(bool?, string)> CheckIfLaterFile(string currentFileName)
         {
-            string localFolder = Path.Combine("Uploads", "Operator", App.SessionUser.OperatorCode);
-            string fileName = Path.Combine(localFolder, App.SessionUser.OperatorCode + "_BN_*.pdf");
-            Http h = new Http();
+            string remoteFolder = Path.Combine("Uploads", "Operator", App.SessionUser.OperatorCode);
+            string fileMask = Path.Combine(remoteFolder, App.SessionUser.OperatorCode + "_BN_*.pdf");
+            Http http = new Http();
 
-            var latestFileName = await h.GetLatestFileName(App.SessionUser, fileName);
+            var latestFileName = await http.GetLatestFileName(App.SessionUser, fileMask);
 
-            if (!string.IsNullOrEmpty(h.Result))
+            if (!string.IsNullOrEmpty(http.Result))
             {
-                DisplayAlert("Notice update", "Couldn\'t check for later file. " + h.Result, "OK");
+                DisplayAlert("Notice update", "Couldn\'t check for later file. " + http.Result, "OK");
                 return (null, currentFileName);
 
             }
@@ -216,7 +215,7 @@ namespace Launchpad.GALVADOR.Views
                     _currentCompanyCode = App.SessionUser.OperatorCode;
                     LoadContent(true);
                 }
-                else if (Device.RuntimePlatform == "Android")  // no update checks because already on new device
+                else if (Device.RuntimePlatform == Device.Android)  // no update checks because already on new device
                 {
                     LoadContent(false);
                 }
