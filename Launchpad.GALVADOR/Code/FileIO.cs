@@ -25,10 +25,10 @@ namespace Launchpad.GALVADOR.Code
 
         public static Stream ReadFileToStream(string subFolder, string fileName)
         {
-            string folder = GetFolderPath(subFolder, fileName);
+            string filePath = GetFolderPath(subFolder, fileName);
             try
             {
-                return new MemoryStream(File.ReadAllBytes(folder));
+                return new MemoryStream(File.ReadAllBytes(filePath));
             }
             catch
             {
@@ -44,9 +44,9 @@ namespace Launchpad.GALVADOR.Code
         /// <param name="writeStream">The stream to write to the file</param>
         public static async Task WriteStreamToFileAsync(string subFolder, string fileName, Stream writeStream)
         {
-            string folder = GetFolderPath(subFolder, fileName);
+            string filePath = GetFolderPath(subFolder, fileName);
 
-            FileStream outputFileStream = File.Open(folder, FileMode.Create);
+            FileStream outputFileStream = File.Open(filePath, FileMode.Create);
             writeStream.Position = 0;
             await writeStream.CopyToAsync(outputFileStream);
             await writeStream.FlushAsync();
@@ -415,14 +415,14 @@ namespace Launchpad.GALVADOR.Code
         {
 
             // Build our URL
-            string folder = GetFolderPath(subFolder, fileName);
+            string filePath = GetFolderPath(subFolder, fileName);
 
-            FileInfo logFile = new FileInfo(folder);
+            FileInfo logFile = new FileInfo(filePath);
             string logPadding = logFile.Exists ? System.Environment.NewLine : "";
             // Check file size, roll it over if > 1MB
             if (logFile.Exists && (logFile.Length > 1048576))
             {
-                string rolledFile = folder.Replace(".log", "1.log");
+                string rolledFile = filePath.Replace(".log", "1.log");
                 if (File.Exists(rolledFile))
                     File.Delete(rolledFile);
                 logFile.MoveTo(rolledFile);

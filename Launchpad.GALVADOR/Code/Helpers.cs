@@ -14,8 +14,8 @@ namespace Launchpad.GALVADOR.Code
         /// <returns></returns>
         public static Int64 ToUnixTimestamp(DateTime target)
         {
-            var date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return Convert.ToInt64(((target.Kind == DateTimeKind.Local ? target.ToUniversalTime() : target) - date).TotalSeconds);
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            return Convert.ToInt64(((target.Kind == DateTimeKind.Local ? target.ToUniversalTime() : target) - epoch).TotalSeconds);
         }
 
         /// <summary>
@@ -34,13 +34,13 @@ namespace Launchpad.GALVADOR.Code
             DirectoryInfo dir = new DirectoryInfo(folder);
 
             // Order the file list in descending order
-            FileInfo[] glist = dir.GetFiles(fileMask);
-            if (glist.Length > 0)
+            FileInfo[] files = dir.GetFiles(fileMask);
+            if (files.Length > 0)
             {
                 // this code allows us to search by last written datetime, or filename, orderby on filename will yield the latest file
                 // generated on date/time basis, but we may want to find out the last written file, so order for that option is also
                 // enabled
-                var sortedList = (orderByFileName == true) ? glist.OrderByDescending(a => a.Name).ToList() : glist.OrderByDescending(a => a.LastWriteTimeUtc).ToList();
+                var sortedList = (orderByFileName == true) ? files.OrderByDescending(a => a.Name).ToList() : files.OrderByDescending(a => a.LastWriteTimeUtc).ToList();
                 // Get latest file
                 mostRecentFile = sortedList[0].Name;
             }
@@ -63,9 +63,9 @@ namespace Launchpad.GALVADOR.Code
             int iFileCount = 0;
             DirectoryInfo dir = new DirectoryInfo(folder);
 
-            FileInfo[] glist = dir.GetFiles(fileMask);
+            FileInfo[] files = dir.GetFiles(fileMask);
 
-            foreach (FileInfo file in glist)
+            foreach (FileInfo file in files)
             {
                 if (file.LastWriteTimeUtc < DateTime.UtcNow.AddDays(-maxAge))
                 {

@@ -21,9 +21,8 @@ namespace Launchpad.GALVADOR.Code
                     pdfDoc.IsToolbarVisible = false;
                     return pdfDoc;
                 }
-                catch (System.Exception ex)
+                catch (System.Exception)
                 {
-                    message = ex.Message;
                     message = "The file may still be downloading." + System.Environment.NewLine + "Try reload the page in a short while";
                 }
             }

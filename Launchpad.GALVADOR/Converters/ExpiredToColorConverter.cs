@@ -8,8 +8,8 @@ namespace Launchpad.GALVADOR.Converters
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            DateTime now = (DateTime)value;
-            if (now.Date < DateTime.Now.Date)
+            DateTime date = (DateTime)value;
+            if (date.Date < DateTime.Now.Date)
             {
                 return App.Current.Resources["AllGoodTextColor"];
             }

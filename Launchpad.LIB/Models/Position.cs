@@ -231,10 +231,10 @@ namespace Launchpad.LIB.Models
                 {
                     int sign = (dm.StartsWith("N") | dm.StartsWith("E")) ? 1 : -1;
                     int digits = (dm.StartsWith("N") | dm.StartsWith("S")) ? 2 : 3;
-                    int pFix = dm.LastIndexOf(".");
+                    int pointIndex = dm.LastIndexOf(".");
                     double degree;
                     double minute;
-                    if ((dm.Substring(0, digits + 3).Length == pFix) && (double.TryParse(dm.Substring(1, digits), out degree) & double.TryParse(dm.Substring(digits + 1), out minute)))
+                    if ((dm.Substring(0, digits + 3).Length == pointIndex) && (double.TryParse(dm.Substring(1, digits), out degree) & double.TryParse(dm.Substring(digits + 1), out minute)))
                     {
                         minute = minute / 60;
                         double dec = sign * (degree + minute);
@@ -263,18 +263,18 @@ namespace Launchpad.LIB.Models
             _latitudeHem = (this._latitudeDec < 0) ? "S" : "N";
             double remain = Math.Abs(this._latitudeDec);
             this._latitudeDeg = (int)Math.Truncate(remain);
-            double latitudeRemainMin = (remain - _latitudeDeg) * 60;
-            this._latitudeMin = (int)Math.Truncate(latitudeRemainMin);
-            double latitudeRemainSec = (latitudeRemainMin - this._latitudeMin) * 60;
-            this._latitudeSec = (int)Math.Round(latitudeRemainSec, 0);
+            double remainMin = (remain - _latitudeDeg) * 60;
+            this._latitudeMin = (int)Math.Truncate(remainMin);
+            double remainSec = (remainMin - this._latitudeMin) * 60;
+            this._latitudeSec = (int)Math.Round(remainSec, 0);
 
             this._longitudeHem = (this._longitudeDec < 0) ? "W" : "E";
             remain = Math.Abs(this._longitudeDec);
             this._longitudeDeg = (int)Math.Truncate(remain);
-            latitudeRemainMin = (remain - this._longitudeDeg) * 60;
-            this._longitudeMin = (int)Math.Truncate(latitudeRemainMin);
-            latitudeRemainSec = (latitudeRemainMin - this._longitudeMin) * 60;
-            this._longitudeSec = (int)Math.Round(latitudeRemainSec, 0);
+            remainMin = (remain - this._longitudeDeg) * 60;
+            this._longitudeMin = (int)Math.Truncate(remainMin);
+            remainSec = (remainMin - this._longitudeMin) * 60;
+            this._longitudeSec = (int)Math.Round(remainSec, 0);
         }
     }
 }

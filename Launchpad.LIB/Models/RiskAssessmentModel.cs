@@ -33,10 +33,10 @@ namespace Launchpad.LIB.Models
         {
             get
             {
-                string rr = "--";
+                string rating = "--";
                 if ((int)ProbabilityRating > 0 && (int)SeverityRating > 0)
-                    rr = ((int)ProbabilityRating).ToString() + System.Convert.ToChar(64 + (int)SeverityRating).ToString();
-                return rr;
+                    rating = ((int)ProbabilityRating).ToString() + System.Convert.ToChar(64 + (int)SeverityRating).ToString();
+                return rating;
             }
         }
         public string RiskAssessment
@@ -54,10 +54,10 @@ namespace Launchpad.LIB.Models
         {
             get
             {
-                string rr = "--";
+                string rating = "--";
                 if ((int)RevisedProbabilityRating > 0 && (int)RevisedSeverityRating > 0)
-                    rr = ((int)RevisedProbabilityRating).ToString() + System.Convert.ToChar(64 + (int)RevisedSeverityRating).ToString();
-                return rr;
+                    rating = ((int)RevisedProbabilityRating).ToString() + System.Convert.ToChar(64 + (int)RevisedSeverityRating).ToString();
+                return rating;
             }
         }
         public string RevisedRiskAssessment
@@ -71,8 +71,8 @@ namespace Launchpad.LIB.Models
 
         private static string GetRiskAssessment(Severity severityRating, Probability probabilityRating)
         {
-            string[] a = new string[4] { "Not Assessed", "Acceptable", "Acceptable with mitigation", "Unacceptable" };
-            int[,] b = new int[6, 6]
+            string[] assessments = new string[4] { "Not Assessed", "Acceptable", "Acceptable with mitigation", "Unacceptable" };
+            int[,] riskMatrix = new int[6, 6]
             {
                 {0, 0, 0, 0, 0, 0},
                 {0, 1, 2, 3, 3, 3},
@@ -81,14 +81,14 @@ namespace Launchpad.LIB.Models
                 {0, 1, 1, 2, 2, 2},
                 {0, 1, 1, 1, 2, 2}
             };
-            int idx = b[(int)severityRating, (int)probabilityRating];
-            return a[idx];
+            int idx = riskMatrix[(int)severityRating, (int)probabilityRating];
+            return assessments[idx];
         }
 
         private static int GetRiskCode(Severity severityRating, Probability probabilityRating)
         {
-            int[] a = new int[4] { 0, 1, 2, 3 };
-            int[,] b = new int[6, 6]
+            int[] codes = new int[4] { 0, 1, 2, 3 };
+            int[,] riskMatrix = new int[6, 6]
             {
                 {0, 0, 0, 0, 0, 0},
                 {0, 1, 2, 3, 3, 3},
@@ -97,8 +97,8 @@ namespace Launchpad.LIB.Models
                 {0, 1, 1, 2, 2, 2},
                 {0, 1, 1, 1, 2, 2}
             };
-            int idx = b[(int)severityRating, (int)probabilityRating];
-            return a[idx];
+            int idx = riskMatrix[(int)severityRating, (int)probabilityRating];
+            return codes[idx];
         }
     }
 }
