@@ -102,8 +102,9 @@ namespace Launchpad.Tests
                 (p.LatitudeHem, p.LatitudeDeg, p.LatitudeMin, p.LatitudeSec, p.LongitudeHem, p.LongitudeDeg, p.LongitudeMin, p.LongitudeSec));
             var southEast = new Position(-25.9385, 27.9261, 1372);
             var northWest = new Position(51.5, -0.1275, 0);
-            Assert.Equal(("S025 56 19", "E027 55 34", "N051 30 00", "W000 07 39"),
-                (southEast.PrintDMSLat, southEast.PrintDMSLon, northWest.PrintDMSLat, northWest.PrintDMSLon));
+            var carried = new Position(-25.49999, 28.99999, 0); // seconds round up to 60: carry into minutes, and on into degrees
+            Assert.Equal(("S025 56 19", "E027 55 34", "N051 30 00", "W000 07 39", "S025 30 00", "E029 00 00"),
+                (southEast.PrintDMSLat, southEast.PrintDMSLon, northWest.PrintDMSLat, northWest.PrintDMSLon, carried.PrintDMSLat, carried.PrintDMSLon));
         }
 
         [Fact]
@@ -113,6 +114,12 @@ namespace Launchpad.Tests
             Assert.Equal((-25.5, 28.25), (p.LatitudeDec, p.LongitudeDec));
             p.LatitudeDM = "N2x30.0"; // unreadable degrees: rejected, decimal unchanged
             Assert.Equal(-25.5, p.LatitudeDec);
+            p.LatitudeDM = "S25"; // too short, or empty: rejected too
+            p.LongitudeDM = "";
+            Assert.Equal((-25.5, 28.25), (p.LatitudeDec, p.LongitudeDec));
+            var latitudeDM = new Position("S2530.0", 28.25, 0); // one in degrees-minutes, the other a number
+            var longitudeDM = new Position(-25.5, "E02815.0", 0);
+            Assert.Equal((-25.5, 28.25, -25.5, 28.25), (latitudeDM.LatitudeDec, latitudeDM.LongitudeDec, longitudeDM.LatitudeDec, longitudeDM.LongitudeDec));
         }
 
         [Fact]

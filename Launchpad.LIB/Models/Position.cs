@@ -38,14 +38,14 @@ namespace Launchpad.LIB.Models
             {
                 _decimalPlacesDM = decimalPlacesDm;
 
-                if (Double.TryParse(latitude.ToString(), out _latitudeDec) && Double.TryParse(longitude.ToString(), out _longitudeDec))
+                if (Double.TryParse(latitude.ToString(), out _latitudeDec) & Double.TryParse(longitude.ToString(), out _longitudeDec))
                 {
                     UpdateFromDec();
                 }
                 else
                 {
-                    _latitudeDM = (String)latitude;
-                    _longitudeDM = (String)longitude;
+                    _latitudeDM = latitude.ToString();
+                    _longitudeDM = longitude.ToString();
                     UpdateFromDM();
                 }
 
@@ -227,14 +227,14 @@ namespace Launchpad.LIB.Models
         {
             foreach (string dm in new string[2] { _latitudeDM, _longitudeDM })
             {
-                if ("NSEW".Contains(dm.Substring(0, 1)))
+                if (dm.Length > 0 && "NSEW".Contains(dm.Substring(0, 1)))
                 {
                     int sign = (dm.StartsWith("N") | dm.StartsWith("E")) ? 1 : -1;
                     int digits = (dm.StartsWith("N") | dm.StartsWith("S")) ? 2 : 3;
                     int pointIndex = dm.LastIndexOf(".");
                     double degree;
                     double minute;
-                    if ((dm.Substring(0, digits + 3).Length == pointIndex) && (double.TryParse(dm.Substring(1, digits), out degree) & double.TryParse(dm.Substring(digits + 1), out minute)))
+                    if ((digits + 3 == pointIndex) && (double.TryParse(dm.Substring(1, digits), out degree) & double.TryParse(dm.Substring(digits + 1), out minute)))
                     {
                         minute = minute / 60;
                         double dec = sign * (degree + minute);
@@ -267,6 +267,16 @@ namespace Launchpad.LIB.Models
             this._latitudeMin = (int)Math.Truncate(remainMin);
             double remainSec = (remainMin - this._latitudeMin) * 60;
             this._latitudeSec = (int)Math.Round(remainSec, 0);
+            if (this._latitudeSec == 60)
+            {
+                this._latitudeSec = 0;
+                this._latitudeMin++;
+            }
+            if (this._latitudeMin == 60)
+            {
+                this._latitudeMin = 0;
+                this._latitudeDeg++;
+            }
 
             this._longitudeHem = (this._longitudeDec < 0) ? "W" : "E";
             remain = Math.Abs(this._longitudeDec);
@@ -275,6 +285,16 @@ namespace Launchpad.LIB.Models
             this._longitudeMin = (int)Math.Truncate(remainMin);
             remainSec = (remainMin - this._longitudeMin) * 60;
             this._longitudeSec = (int)Math.Round(remainSec, 0);
+            if (this._longitudeSec == 60)
+            {
+                this._longitudeSec = 0;
+                this._longitudeMin++;
+            }
+            if (this._longitudeMin == 60)
+            {
+                this._longitudeMin = 0;
+                this._longitudeDeg++;
+            }
         }
     }
 }
