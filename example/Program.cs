@@ -111,7 +111,7 @@ namespace Launchpad.GALVADOR.Host
         }
 
         // A view named in the page (its x:Name field), or else the first visible view showing that text.
-        static object Find(string name)
+        static object Find(string name, bool required = true)
         {
             Page page = Application.Current.VisiblePage;
             for (var type = page.GetType(); type != null; type = type.BaseType)
@@ -121,13 +121,13 @@ namespace Launchpad.GALVADOR.Host
                     return field.GetValue(page);
             }
             return Walk(page).FirstOrDefault(e => Text(e) == name) ?? page.ToolbarItems.FirstOrDefault(t => t.Text == name)
-                ?? throw new InvalidOperationException("nothing named " + name);
+                ?? (required ? throw new InvalidOperationException("nothing named " + name) : (object)null);
         }
 
         static void Tap(string what)
         {
             string[] two = what.Split(' ');
-            if (two.Length == 2 && int.TryParse(two[1], out int index) && Find(two[0]) is SfListView list)
+            if (two.Length == 2 && int.TryParse(two[1], out int index) && Find(two[0], false) is SfListView list)
             {
                 list.TapItem(index);
                 return;
