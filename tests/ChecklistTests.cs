@@ -75,7 +75,22 @@ namespace Launchpad.Tests
                 s.Until(() => s.Texts().Contains("Records"));
                 Assert.Equal(new[] { "Checklists", "No syncs this session", "Pre-flight", "Site survey", ">", "Aircraft preparation", ">",
                     "Post-flight", "Shutdown", ">", "Records", ">" }, s.Texts());
+                Assert.Equal("FOM 101 - Issue 2", s.Page.Title);
                 Assert.Equal(4, Saved(s).Groups.Sum(g => g.Checklists.Count));
+            }
+        }
+
+        [Fact]
+        public void UnreadableChecklistSaysWhy()
+        {
+            using (var s = new AppSession())
+            {
+                s.Download();
+                File.WriteAllText(FilePath(s), "{ not a checklist");
+                Open(s);
+                Assert.True(s.Until(() => s.Get<StackLayout>("stackMessage").IsVisible));
+                Assert.Single(s.Texts());
+                Assert.False(s.Get<ToolbarItem>("toolBarSync").IsEnabled);
             }
         }
 

@@ -63,6 +63,8 @@ namespace Launchpad.Tests
                 if (message == null)
                 {
                     Assert.True(s.Until(() => Pdf(s) != null));
+                    Assert.Equal("FOM 101 - Issue 2", s.Page.Title);
+                    Assert.DoesNotContain("Downloading...", s.Texts());
                     Assert.True(File.Exists(path));
                 }
                 else
@@ -71,6 +73,27 @@ namespace Launchpad.Tests
                     Assert.Null(Pdf(s));
                     Assert.False(File.Exists(path));
                 }
+            }
+        }
+
+        [Theory]
+        [InlineData("FOM", "FOM_101_2/FOM_101_2.pdf")]
+        [InlineData("NOTAMS", "FOM_101_2/ATNS_101_2.pdf")]
+        [InlineData("Weather", "FOM_101_2/SAWS_101_2.pdf")]
+        [InlineData("Company Notices", "Operator/LPX/LPX_BN_20261201.pdf")]
+        public void UnreadableFileSaysWhy(string title, string file)
+        {
+            using (var s = new AppSession())
+            {
+                s.Download(101);
+                string path = Path.Combine(s.Documents, file);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, "not a pdf");
+                Go(s, title);
+                if (title == "Company Notices")
+                    s.Answer("The latest file is loaded.", "OK");
+                Assert.True(s.Until(() => s.Texts().Any(t => t.StartsWith("Could not find the version header")))); // the reader's own words
+                Assert.Null(Pdf(s));
             }
         }
 
@@ -164,10 +187,14 @@ namespace Launchpad.Tests
                 Go(s, "Company Notices");
                 s.Answer("File not found Download from server?", "Yes");
                 Assert.True(s.Until(() => Pdf(s) != null));
+                Assert.Equal("Company Notices", s.Page.Title);
                 Assert.Equal(new[] { "LPX_BN_20261201.pdf" }, Directory.GetFiles(Notices(s)).Select(Path.GetFileName));
-                s.Get<ToolbarItem>("toolBarRefresh").Activate();
+                var refresh = s.Get<ToolbarItem>("toolBarRefresh");
+                refresh.Activate();
                 Assert.Empty(Xamarin.Forms.Alert.Open); // the page goes on while the server looks for a later file
+                Assert.False(refresh.IsEnabled); // and takes no second refresh until this one is done
                 s.Answer("The latest file is loaded.", "OK");
+                Assert.True(refresh.IsEnabled);
             }
         }
 

@@ -80,9 +80,27 @@ namespace Launchpad.Tests
                 Assert.Equal(new[] { "101", "2026-12-09", "ZT-UAV", "Mokoena, Thandi", "100 hr inspection", "2027-01-31", "100:00", "sync required",
                     "No syncs this session" }, top);
                 Assert.Equal(new long[] { 501, 502 }, Shown(s).Select(f => f.IdFlightFolio));
+                Assert.Equal(1, List(s).Opacity); // faded back in
                 var texts = s.Texts(List(s));
                 Assert.Equal(new[] { "ZT-UAV", "Inspection", "Take-off", "Site A", "07:10", "100%", "#501", "TB60-001", "Land", "Site A", "07:52", "31%" },
                     texts.Take(12));
+            }
+        }
+
+        [Fact]
+        public void MissionFileWithoutItsPilotSaysWhy()
+        {
+            using (var s = new AppSession())
+            {
+                s.Download();
+                string path = Path.Combine(s.Documents, "FOM_101_2", "mission.json");
+                var mission = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path));
+                mission["IdPilot"] = 999;
+                File.WriteAllText(path, mission.ToString());
+                Shell.Current.GoToTitle("Folio");
+                Assert.True(s.Until(() => s.Get<StackLayout>("stackMessage").IsVisible));
+                Assert.Null(s.Page.Title);
+                Assert.False(s.Get<ToolbarItem>("toolBarSync").IsEnabled);
             }
         }
 

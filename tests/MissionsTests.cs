@@ -50,7 +50,7 @@ namespace Launchpad.Tests
                 Assert.Equal("Login to view", s.Get<Label>("LabelTopMessage").Text);
                 Assert.False(File.Exists(Path.Combine(s.Documents, "missionlist.json")));
 
-                s.Server.Data.Missions.Clear();
+                s.Server.Data.Missions.ForEach(m => m.MissionStatus = MissionState.Closed);
                 s.Login();
                 Assert.Empty(Shown(s));
                 Assert.Contains("No missions available", s.Texts());
@@ -177,6 +177,30 @@ namespace Launchpad.Tests
                 s.Answer("Download complete", "OK");
                 Assert.IsType<MissionsPage>(s.Page);
                 Assert.True(File.Exists(Path.Combine(s.Documents, "FOM_102_1", "LPX_checklist.json")));
+            }
+        }
+
+        [Fact]
+        public void ADownloadLeftBehindDoesNotCloseTheNextOne()
+        {
+            using (var s = new AppSession())
+            {
+                s.Login();
+                s.TapMission(102);
+                s.Alert().Answer("Load");
+                Assert.True(s.Until(() => s.Page is DownloadMissionPage));
+                var left = s.Page;
+                Application.Current.SendBackButtonPressed();
+                s.Answer("Busy downloading", "Cancel");
+                s.TapMission(101);
+                s.Answer("Change to FOM #101?", "Continue");
+                s.Answer("Load FOM #101", "Load");
+                Assert.True(s.Until(() => s.Page is DownloadMissionPage && s.Page != left));
+                var next = s.Page;
+                s.Answer("Download complete", "OK"); // the one left behind
+                Assert.Same(next, s.Page);
+                s.Answer("Download complete", "OK");
+                Assert.IsType<MissionsPage>(s.Page);
             }
         }
 

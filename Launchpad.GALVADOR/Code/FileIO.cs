@@ -46,7 +46,7 @@ namespace Launchpad.GALVADOR.Code
         {
             string filePath = GetFolderPath(subFolder, fileName);
 
-            FileStream outputFileStream = File.Open(filePath, FileMode.Create);
+            using FileStream outputFileStream = File.Open(filePath, FileMode.Create);
             writeStream.Position = 0;
             await writeStream.CopyToAsync(outputFileStream);
             await writeStream.FlushAsync();

@@ -68,6 +68,7 @@ namespace Launchpad.GALVADOR.Views
 					stackMessage.Children.Clear();
 					stackMessage.IsVisible = false;
 					stackOuter.IsVisible = true;
+					Title = "FOM " + App.SessionSettings.MissionId + " - Issue " + App.SessionSettings.IssueNumber;
 				}
 
 
@@ -98,6 +99,7 @@ namespace Launchpad.GALVADOR.Views
 			catch (Exception e)
 			{
 				System.Console.WriteLine(e.ToString());
+				DisplayMessage(e.Message);
 			}
 		}
 

@@ -4,6 +4,7 @@ using Launchpad.LIB.Models;
 using Launchpad.LIB.Models.Exchange;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -142,7 +143,8 @@ namespace Launchpad.GALVADOR.Views
 
             this._mission.MissionStatus = (int)MissionState.Active;
 
-            await Navigation.PopAsync();
+            if (Navigation.NavigationStack.LastOrDefault() == this) // the user may have left the page while it downloaded
+                await Navigation.PopAsync();
 
             MessagingCenter.Send<DownloadMissionPage>(this, "MissionDownloaded");
         }

@@ -305,7 +305,7 @@ namespace Launchpad.GALVADOR.Views
             lvwFlights.DataSource.SortDescriptors.Add(new Syncfusion.DataSource.SortDescriptor { PropertyName = "OffBlocks", Direction = Syncfusion.DataSource.ListSortDirection.Ascending });
 
             lvwFlights.RefreshView();
-            await lvwFlights.FadeTo(100, 250);
+            await lvwFlights.FadeTo(1, 250);
         }
 
         void BindFlightsListView()
@@ -352,7 +352,7 @@ namespace Launchpad.GALVADOR.Views
 
         #region Event handers called by page life-cycle
 
-        protected override void OnAppearing()                    // Run when the page is first loaded into the display - OR - displayed after having been placed behind another page
+        protected override async void OnAppearing()              // Run when the page is first loaded into the display - OR - displayed after having been placed behind another page
         {
             _isMissionLoaded = true;
 
@@ -369,7 +369,17 @@ namespace Launchpad.GALVADOR.Views
             }
             else if (loadOutcome == 1)
             {
-                LoadContent();
+                try
+                {
+                    await LoadContent();
+                }
+                catch (Exception ex)
+                {
+                    // The mission file is missing or does not hold this mission's crew and aircraft
+                    _currentMission = "";
+                    DisplayMessage(ex.Message);
+                    _isMissionLoaded = false;
+                }
             }
         }
 

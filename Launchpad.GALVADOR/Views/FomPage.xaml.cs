@@ -52,6 +52,7 @@ namespace Launchpad.GALVADOR.Views
                     DisplayMessage(msg);
                     return;
                 }
+                Title = "FOM " + App.SessionSettings.MissionId + " - Issue " + App.SessionSettings.IssueNumber;
             }
 
             string result = LoadPdfViewer(folder, fileName);
@@ -71,7 +72,14 @@ namespace Launchpad.GALVADOR.Views
             pdfViewerControl = new SfPdfViewer();
             if (pdfViewerControl != null)
             {
-                pdfViewerControl.LoadDocument(pdfStream);
+                try
+                {
+                    pdfViewerControl.LoadDocument(pdfStream);
+                }
+                catch (Exception ex)
+                {
+                    return ex.Message;
+                }
                 pdfViewerControl.IsToolbarVisible = false;
 
                 gridPdf.Children.Add(pdfViewerControl);
@@ -150,8 +158,9 @@ namespace Launchpad.GALVADOR.Views
                         LoadContent();  // iOS does not need any update
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DisplayMessage(ex.Message);
             }
         }
 

@@ -288,7 +288,7 @@ namespace Launchpad.GALVADOR.Views
                 SfvMissions.DataSource.RefreshFilter();
             }
 
-            if (((List<MissionExchange>)SfvMissions.ItemsSource).Count == 0)
+            if (SfvMissions.DataSource.DisplayItems.Count == 0)
             {
                 LabelBottomMessage.IsVisible = true;
                 LabelBottomMessage.Text = "No missions available";

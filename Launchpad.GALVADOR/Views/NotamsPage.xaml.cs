@@ -49,6 +49,7 @@ namespace Launchpad.GALVADOR.Views
                     DisplayMessage(errorMsg);
                     return;
                 }
+                Title = "FOM " + App.SessionSettings.MissionId + " - Issue " + App.SessionSettings.IssueNumber;
             }
 
             // load pdf view
@@ -76,7 +77,14 @@ namespace Launchpad.GALVADOR.Views
 
             if (pdfViewerControl != null)
             {
-                pdfViewerControl.LoadDocument(pdfStream);
+                try
+                {
+                    pdfViewerControl.LoadDocument(pdfStream);
+                }
+                catch (Exception ex)
+                {
+                    return ex.Message;
+                }
                 pdfViewerControl.IsToolbarVisible = false;
 
                 gridPdf.Children.Add(pdfViewerControl);

@@ -81,7 +81,14 @@ namespace Launchpad.GALVADOR.Views
             pdfViewerControl = new SfPdfViewer();
             if (pdfViewerControl != null)
             {
-                pdfViewerControl.LoadDocument(pdfStream);
+                try
+                {
+                    pdfViewerControl.LoadDocument(pdfStream);
+                }
+                catch (Exception ex)
+                {
+                    return ex.Message;
+                }
                 pdfViewerControl.IsToolbarVisible = false;
                 gridPdf.Children.Add(pdfViewerControl);
             }
@@ -125,7 +132,8 @@ namespace Launchpad.GALVADOR.Views
                 }
                 else
                 {
-                    LoadPdfViewer(Path.Combine("Operator", App.SessionUser.OperatorCode), currentFileName);
+                    this.Title = "Company Notices";
+                    DisplayMessage(LoadPdfViewer(Path.Combine("Operator", App.SessionUser.OperatorCode), currentFileName));
                 }
             }
             else if (isLater == false)
@@ -229,7 +237,7 @@ namespace Launchpad.GALVADOR.Views
             }
         }
 
-        private void toolBarRefresh_Clicked(object sender, System.EventArgs e)
+        private async void toolBarRefresh_Clicked(object sender, System.EventArgs e)
         {
             toolBarRefresh.IsEnabled = false;
 
@@ -239,7 +247,7 @@ namespace Launchpad.GALVADOR.Views
             string fileMask = App.SessionUser.OperatorCode + "_BN_*";
             string currentFileName = Helpers.GetLatestFile(localFullPath, fileMask, true);
 
-            CheckAndDownload(currentFileName, currentFileName == "");
+            await CheckAndDownload(currentFileName, currentFileName == "");
 
             toolBarRefresh.IsEnabled = true;
 

@@ -56,6 +56,9 @@ namespace Launchpad.GALVADOR.Views
                     DisplayMessage(result);
                     return;
                 }
+                Title = "FOM " + App.SessionSettings.MissionId + " - Issue " + App.SessionSettings.IssueNumber;
+                gridActWxMsg.IsVisible = false;
+                gridActWx.IsVisible = true;
             }
             result = LoadPdfViewer(folder, fileName);
             if (!string.IsNullOrEmpty(result))
@@ -77,7 +80,14 @@ namespace Launchpad.GALVADOR.Views
             pdfViewerControl = new SfPdfViewer();
             if (pdfViewerControl != null)
             {
-                pdfViewerControl.LoadDocument(pdfStream);
+                try
+                {
+                    pdfViewerControl.LoadDocument(pdfStream);
+                }
+                catch (Exception ex)
+                {
+                    return ex.Message;
+                }
                 pdfViewerControl.IsToolbarVisible = false;
                 gridPdf.Children.Add(pdfViewerControl);
             }
@@ -245,11 +255,11 @@ namespace Launchpad.GALVADOR.Views
             base.OnDisappearing();
         }
 
-        private void butUpdate_Clicked(object sender, EventArgs e)
+        private async void butUpdate_Clicked(object sender, EventArgs e)
         {
             SfPopupLayout busyPopup = BusyPopup.MakeBusyPopup(true, "Loading...", true, false, AnimationTypes.CircularMaterial);
             busyPopup.Show(false);
-            GetWeatherData();
+            await GetWeatherData();
             busyPopup.IsOpen = false;
         }
     }
