@@ -194,7 +194,7 @@ namespace Launchpad.Tests
                 Assert.Empty(Xamarin.Forms.Alert.Open); // the page goes on while the server looks for a later file
                 Assert.False(refresh.IsEnabled); // and takes no second refresh until this one is done
                 s.Answer("The latest file is loaded.", "OK");
-                Assert.True(refresh.IsEnabled);
+                Assert.True(s.Until(() => refresh.IsEnabled));
             }
         }
 
